@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public static class PushNotifications {
+	
+	public static void InitPushNotifications() {
+	}
+	
+	public static void RegisterLocalNotifications() {
+	}
+	
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public abstract class ContainedObject : MonoBehaviour {
+  public float heightPx = 126f;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ComboTextList : MonoBehaviour
+{
+	public GameObject				ComboTextPrefab;
+	public GameObject 		    	OrbToGaugePrefabLight;
+}

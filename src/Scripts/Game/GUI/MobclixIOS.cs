@@ -1,0 +1,17 @@
+using UnityEngine;
+using Mobclix;
+
+public class MobclixIOS : MobclixDelegate 
+{
+    public override void Init()
+	{		
+	}
+
+	public override void OpenMoblixBanner()
+    {		
+	}	
+	
+	public override void CloseMobclixBanner()
+	{		
+	}
+}
