@@ -222,7 +222,7 @@ public class BossManager : ISMEventDelegate
     private void EndBossMode()
     {
         ApplyDamage();
-        if(bossTarget != null && (!bossTarget.IsDead() && bossTarget.targetState != Target.TargetStates.eIdle))
+        if(bossTarget != null && (!bossTarget.IsDead() && bossTarget.targetState != Target.TargetStates.ePreLaunch))
             bossTarget.SwitchState(Target.TargetStates.eFalling);
         Reset();
         ParticleEffectFactoryInterface.Instance.OnEndSlowMotion();

@@ -510,7 +510,7 @@ public class ChapterSelectScreen : MonoBehaviour {
 
 	
 	void BackButtonPressed() {
-		if (GUIManager.Instance.activeOverlay == GUIOverlayID.None 
+		if (GUIManager.Instance.activeOverlay == GUIManager.OverlayStates.None 
 			&& !GUIManager.Instance.IsConfirmationWindowOpen()
 			&& !GUIManager.Instance.isQuitting) {
 			

@@ -255,7 +255,7 @@ public class GameMode
 		
 		for(int i = currentWaveSequenceIndex; i <= endWaveIndex; i++)
 		{
-			if(i == currentWaveSequenceIndex || waveSequences[i].sequenceType == WaveSequenceType.eConcurrent)
+			if(i == currentWaveSequenceIndex || waveSequences[i].sequenceType == WaveSequenceEditorData.WaveSequenceSequenceType.eWithPrev)
 			{
 				waveSequencesUpdating++;
 				waveSequences[i].Init();
@@ -333,7 +333,7 @@ public class GameMode
 					// Go through every wave sequence set to concurrent and set them to start right after the previous one.
 					for(int i = currentWaveSequenceIndex; i <= endWaveIndex; i++)
 					{
-						if(i == currentWaveSequenceIndex || waveSequences[i].sequenceType == WaveSequenceType.eConcurrent)
+						if(i == currentWaveSequenceIndex || waveSequences[i].sequenceType == WaveSequenceEditorData.WaveSequenceSequenceType.eWithPrev)
 						{
 							waveSequencesUpdating++;
 							waveSequences[i].Init();
@@ -399,7 +399,7 @@ public class GameMode
 		for(int i = 0; i < num; i++)
 		{
 			aTarget = allTargets[i];
-			if(aTarget == null || aTarget.Rigidbody_Ref == null || aTarget.targetState == TargetModel.TargetState.eDying)
+			if(aTarget == null || aTarget.Rigidbody_Ref == null || aTarget.targetState == Target.TargetStates.eDead)
 				continue;
 			
 			if(inPaused)

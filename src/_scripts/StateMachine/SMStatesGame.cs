@@ -452,7 +452,7 @@ public class SMGameState : SMBaseState {
 		Armory.Instance.WeaponEnabled(true);
 		
 		
-		if (UIPreferences.IsShowDebugMenuBug == UIPreferences.ShowDebugMenuBugStatus.ENABLE) {
+		if (UIPreferences.IsShowDebugMenuBug == UIPreferences.DebugMenuBug.AlwaysShow) {
 			BBDebugRegister.SetGameAsDebugBug();
 		}
 		

@@ -42,7 +42,7 @@ public class SMMenuState : SMBaseState
 		
 		LoadingScreen.SetPercentLoaded(1.0f);
 		Analytics.StartAnalyticSystems();
-		if(UIPreferences.IsShowDebugMenuBug == UIPreferences.SM_TRUE)
+		if(UIPreferences.IsShowDebugMenuBug == UIPreferences.DebugMenuBug.AlwaysShow)
 		{
 			BBDebugRegister.SetMenuAsDebugBug();
 		}

@@ -113,7 +113,7 @@ public class RangedWeapon : Weapon
 		}
 		else
 		{
-			if (saberState == Weapon.SaberState.eParried && this.transitionFrameCount < Weapon.kTransitionFramesParried)
+			if (saberState == Weapon.SaberState.eParried && this.transitionFrameCount < this.kTransitionFramesParried)
 			{
 				return;
 			}

@@ -1,5 +1,5 @@
 using UnityEngine;
-using GameFile;
+using static GameFile;
 using MTools;
 
 public class Economy : GameFileBase

@@ -58,7 +58,7 @@ public class GaugeStateCutForFirstCombo : GaugeTutorialState
 				arrowPositions[i] = target.Transform_Ref.position;
 			}
 			
-			if (target.targetState == Target.TargetStates.eNone ||
+			if (target.targetState == Target.TargetStates.ePreLaunch ||
 			    target.targetState == Target.TargetStates.eDead ||
 			    target.targetState == Target.TargetStates.eFalling)
 			{
@@ -114,7 +114,7 @@ public class GaugeStateCutForFirstCombo : GaugeTutorialState
 		{
 			target = targets[i];
 			
-			if (target == null || target.targetState == Target.TargetStates.eNone || target.targetState == Target.TargetStates.eDead)
+			if (target == null || target.targetState == Target.TargetStates.ePreLaunch || target.targetState == Target.TargetStates.eDead)
 			{
 				continue;	
 			}
@@ -184,7 +184,7 @@ public class GaugeStateWaitForUseGauge : GaugeTutorialState
 		{
 			target = targets[i];
 			
-			if (target == null || target.targetState == Target.TargetStates.eNone || target.targetState == Target.TargetStates.eDead || target.targetState == Target.TargetStates.eFalling)
+			if (target == null || target.targetState == Target.TargetStates.ePreLaunch || target.targetState == Target.TargetStates.eDead || target.targetState == Target.TargetStates.eFalling)
 			{
 				continue;	
 			}
@@ -212,7 +212,7 @@ public class GaugeStateWaitForUseGauge : GaugeTutorialState
 		{
 			target = targets[i];
 			
-			if (target == null || target.targetState == Target.TargetStates.eNone || target.targetState == Target.TargetStates.eDead || target.targetState == Target.TargetStates.eFalling)
+			if (target == null || target.targetState == Target.TargetStates.ePreLaunch || target.targetState == Target.TargetStates.eDead || target.targetState == Target.TargetStates.eFalling)
 			{
 				continue;	
 			}

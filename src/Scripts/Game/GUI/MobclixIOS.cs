@@ -1,5 +1,4 @@
 using UnityEngine;
-using Mobclix;
 
 public class MobclixIOS : MobclixDelegate 
 {

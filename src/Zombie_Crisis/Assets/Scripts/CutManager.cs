@@ -2,9 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using MTools = MissingLibrary.Tools;
-using Pelnotro;
-using MissingLibrary.Scenario;
 
 public class CutEventData
 {

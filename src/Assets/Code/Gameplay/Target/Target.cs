@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using HutongGames.PlayMaker;
-using PribeNex;
+using MTools;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -339,7 +338,7 @@ public class Target : MonoBehaviour {
     TargetEditorData.ScreenSideBlocks checkSidesAllowed = TargetEditorData.ScreenSideBlocks.None;
     private MArray AdditionalTargetsLaunched = new MArray();
 
-    public TargetEditorData.TrajectoryType trajectoryType = TargetEditorData.TrajectoryType.eStraight;
+    public TargetEditorData.TrajectoryType trajectoryType = TargetEditorData.TrajectoryType.eCharacter;
 
     // Properties for a flight path launch
     public float flightPathTrajectoryStartTilt = 0f;
@@ -505,7 +504,7 @@ public class Target : MonoBehaviour {
                     }
                 }
 
-                if (trajectoryType == TargetEditorData.TrajectoryType.eStraight) {
+                if (trajectoryType == TargetEditorData.TrajectoryType.eCharacter) {
                     if (isPeaking) {
                         Quaternion faceCamera = Quaternion.LookRotation(-Camera.main.transform.forward, Camera.main.transform.up);
                         transform_ref.rotation = Quaternion.Slerp(transform_ref.rotation, faceCamera, dt * GameTime.timeScale * 2f);

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System;
-using ActionMenu;
-using AI;
 
 public class ConsumableButtonsGUI : MonoBehaviour
 {
