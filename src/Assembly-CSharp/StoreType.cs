@@ -1,0 +1,6 @@
+public enum StoreType {
+	None,
+	Other,
+	Amazon,
+	GooglePlay
+}

@@ -1,0 +1,11 @@
+namespace MTools
+{
+	public static class MDialogs
+	{
+		// the device's own alert, with one button
+		public static void OpenDialog (string title, string message, string button)
+		{
+			DialogManager.MainInstance().BringUpDeviceDialog(title, message, button);
+		}
+	}
+}
