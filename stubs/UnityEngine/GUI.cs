@@ -9,8 +9,6 @@ namespace UnityEngine
         public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect, bool alwaysShowHorizontal, bool alwaysShowVertical) => scrollPosition;
         public static void EndScrollView() { }
-        public static void BeginGroup(Rect position) { }
-        public static void EndGroup() { }
     }
 
     public sealed class GUILayout

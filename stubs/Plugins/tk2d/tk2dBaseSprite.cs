@@ -1,0 +1,72 @@
+// Stand-in for 2D Toolkit's tk2dBaseSprite: holds sprite id, colour and scale; its mesh is a placeholder quad one unit square times scale.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class tk2dBaseSprite : MonoBehaviour
+{
+	// Sprite names are numbered per collection in the order they are first asked for.
+	static readonly Dictionary<string, Dictionary<string, int>> sCollections = new Dictionary<string, Dictionary<string, int>>();
+
+	public string collection = "";
+
+	Color mColor = Color.white;
+	Vector3 mScale = Vector3.one;
+	int mSpriteId;
+	Mesh mMesh;
+
+	public Color color { get { return mColor; } set { mColor = value; } }
+	public Vector3 scale { get { return mScale; } set { mScale = value; Build(); } }
+	public int spriteId { get { return mSpriteId; } set { mSpriteId = value; } }
+
+	protected virtual void Awake()
+	{
+		mMesh = SpriteSupport.Attach(this);
+		Build();
+	}
+
+	protected Mesh BuiltMesh
+	{
+		get
+		{
+			if (mMesh == null)
+			{
+				mMesh = new Mesh();
+				Build();
+			}
+			return mMesh;
+		}
+	}
+
+	public int GetSpriteIdByName(string name)
+	{
+		Dictionary<string, int> ids;
+		if (!sCollections.TryGetValue(collection ?? "", out ids))
+		{
+			ids = new Dictionary<string, int>();
+			sCollections[collection ?? ""] = ids;
+		}
+		int id;
+		if (!ids.TryGetValue(name ?? "", out id))
+		{
+			id = ids.Count;
+			ids[name ?? ""] = id;
+		}
+		return id;
+	}
+
+	public Bounds GetBounds()
+	{
+		return BuiltMesh.bounds;
+	}
+
+	protected void Build()
+	{
+		if (mMesh != null)
+			mMesh.bounds = LocalBounds(new Vector3(Mathf.Abs(mScale.x), Mathf.Abs(mScale.y), 0f));
+	}
+
+	protected virtual Bounds LocalBounds(Vector3 size)
+	{
+		return new Bounds(Vector3.zero, size);
+	}
+}
