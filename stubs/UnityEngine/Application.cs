@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public sealed class Application
     {
-        static bool s_Quitting;
         public static bool isEditor => false;
         public static RuntimePlatform platform => RuntimePlatform.Android;
         public static string dataPath { get; internal set; }
@@ -16,12 +15,9 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            if (s_Quitting) return;
-            s_Quitting = true;
             Debug.Log("Application.Quit");
             HeadlessPlayer.Quit();
         }
-        internal static void ResetQuit() => s_Quitting = false;
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL: " + url);
         public static AsyncOperation LoadLevelAsync(string levelName)
         {

@@ -100,8 +100,13 @@ namespace UnityEngine
             foreach (var b in MonoBehaviour.LiveSnapshot()) if (b.Runs) b.Call("OnApplicationPause", paused);
         }
 
+        // Set once the application has quit (by the game's Application.Quit or the player's own quit).
+        public static bool HasQuit { get; private set; }
+
         public static void Quit()
         {
+            if (HasQuit) return;
+            HasQuit = true;
             foreach (var b in MonoBehaviour.LiveSnapshot()) if (b.Runs) b.Call("OnApplicationQuit");
             PlayerPrefs.Save();
         }
@@ -118,7 +123,7 @@ namespace UnityEngine
             Input.Reset();
             PlayerPrefs.Forget();
             Resources.Forget();
-            Application.ResetQuit();
+            HasQuit = false;
         }
     }
 }
