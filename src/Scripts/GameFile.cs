@@ -248,7 +248,7 @@ public class GameFile
             isActive = false;
             return !repeat;
         }
-        while (string.IsNullOrEmpty(pathite)) {
+        for (int attempt = 0; attempt < 2; attempt++) {
             repeat = false;
             GameFileReader file = new GameFileReader();
             if (!file.Open (mFileName + pathite)) {

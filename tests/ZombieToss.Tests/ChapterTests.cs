@@ -1,0 +1,43 @@
+using UnityEngine;
+using Xunit;
+
+public class ChapterTests : GameTest
+{
+	[Fact]
+	public void TheShippedChaptersUnlockLevelByLevelAndTheSecondChapterAtSixKeys()
+	{
+		Player.Boot(Player.FindDataPath(), save);
+		HeadlessPlayer.Frames(300);
+		ChapterManager chapters = ChapterManager.Instance;
+		Assert.Equal((2, 4, 4), (chapters.GetNumberOfChapters(), chapters.GetLevelsInChapters(0), chapters.GetLevelsInChapters(1)));
+		Assert.Equal(("Chapter1Level1", "Chapter2Level4"), (chapters.LevelFile(0, 0), chapters.LevelFile(1, 3)));
+		Assert.Equal(6, chapters.GetChapterKeysRequired(1));
+
+		// a new game: the first level only
+		Assert.True(chapters.GetLevelUnlocked(0, 0));
+		Assert.False(chapters.GetLevelUnlocked(0, 1));
+		Assert.False(chapters.GetChapterUnlocked(1));
+		Assert.False(chapters.PlayLevel(0, 1));
+
+		Win(chapters, 0, 0, 3);
+		Assert.True(chapters.GetLevelUnlocked(0, 1));
+		Assert.False(chapters.GetLevelUnlocked(0, 2));
+		Assert.False(chapters.GetChapterUnlocked(1));
+		Win(chapters, 0, 0, 1);
+		Assert.Equal(3, chapters.KeysEarned());
+
+		Win(chapters, 0, 1, 3);
+		Assert.Equal(6, chapters.KeysEarned());
+		Assert.True(chapters.GetLevelUnlocked(0, 2));
+		Assert.True(chapters.GetChapterUnlocked(1));
+	}
+
+	// a level played and won, recorded as GameOverSuccess.ApplyRewards does
+	static void Win(ChapterManager chapters, int chapter, int level, int keys)
+	{
+		Assert.True(chapters.PlayLevel(chapter, level));
+		chapters.GiveKeysEarnedInLevel(keys, false);
+		chapters.GiveTimeInLevel(60f, false);
+		chapters.GiveLevelCompleted();
+	}
+}

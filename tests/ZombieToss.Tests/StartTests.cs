@@ -1,0 +1,20 @@
+using UnityEngine;
+using Xunit;
+
+public class StartTests : GameTest
+{
+	[Fact]
+	public void BootReachesTheChapterMenuWithTheChapters()
+	{
+		Player.Boot(Player.FindDataPath(), save);
+		HeadlessPlayer.Frames(300);
+
+		Assert.True(StateMachine.GameWasInited);
+		Assert.True(Game.Instance.menuLoaded);
+		Assert.False(LoadingScreen.IsLoadingScreenUp());
+		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
+		Assert.Equal(2, ChapterManager.Instance.GetNumberOfChapters());
+		Assert.Equal("墓地惊魂", ChapterManager.Instance.GetChapterName(0));
+		Assert.Equal("menu_music", AudioManager.Instance.musicSource.clip.name);
+	}
+}
