@@ -36,7 +36,8 @@ namespace UnityEngine
 
     public sealed class AssetBundleCreateRequest : AsyncOperation
     {
-        internal AssetBundleCreateRequest(AssetBundle bundle) { assetBundle = bundle; }
+        // Done from the next frame on: Unity creates bundles asynchronously.
+        internal AssetBundleCreateRequest(AssetBundle bundle) { assetBundle = bundle; m_ReadyFrame = Time.frameCount + 1; }
         public AssetBundle assetBundle { get; }
     }
 }

@@ -119,6 +119,7 @@ namespace UnityEngine
         }
 
         // A serialized value as Unity's copy makes it: Object references re-pointed, arrays, lists and [Serializable] classes copied.
+        static readonly MethodInfo s_MemberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
         internal static object CopyValue(object v, Func<object, object> refs, int depth)
         {
             switch (v)
@@ -140,7 +141,9 @@ namespace UnityEngine
                 return list;
             }
             if (depth > 7 || !IsPlainSerializable(t)) return v;
-            var copy = Activator.CreateInstance(t, true);
+            // A class with no parameterless constructor starts as a shallow copy of the original (its unserialized fields kept).
+            var copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(t, true) : s_MemberwiseClone.Invoke(v, null);
             foreach (var f in SerializedFields(t)) f.SetValue(copy, CopyValue(f.GetValue(v), refs, depth + 1));
             return copy;
         }

@@ -15,8 +15,9 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_Done = true;
-        public bool isDone => m_Done;
-        public float progress => m_Done ? 1f : 0f;
+        internal int m_ReadyFrame;
+        public bool isDone => m_Done && Time.frameCount >= m_ReadyFrame;
+        public float progress => isDone ? 1f : 0f;
     }
 
     public class Coroutine : YieldInstruction

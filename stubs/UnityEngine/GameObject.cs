@@ -140,11 +140,23 @@ namespace UnityEngine
             return null;
         }
 
+        // The whole hierarchy is disabled (OnDisable) before any of it is destroyed (OnDestroy).
         internal void DestroyNow()
         {
             if (m_Destroyed) return;
+            DisableTree();
+            DestroyTree();
+        }
+        void DisableTree()
+        {
+            foreach (var c in m_Components.ToArray()) c.Deactivated();
+            foreach (Transform child in m_Transform.ChildrenSnapshot()) child.gameObject.DisableTree();
+        }
+        void DestroyTree()
+        {
+            if (m_Destroyed) return;
             foreach (var c in m_Components.ToArray()) if (!(c is Transform)) c.Teardown();
-            foreach (Transform child in m_Transform.ChildrenSnapshot()) child.gameObject.DestroyNow();
+            foreach (Transform child in m_Transform.ChildrenSnapshot()) child.gameObject.DestroyTree();
             m_Transform.DetachFromParent();
             foreach (var c in m_Components) c.m_Destroyed = true;
             m_Destroyed = true;

@@ -5,9 +5,10 @@
 // rot local Euler angles. Component types are found by name in every loaded assembly; "Transform" is the object's own.
 // field = a field (any visibility) or settable property. Values: numbers, true/false, "strings", enum names (A|B),
 // comma lists for Vector2/3, Color (r,g,b[,a]), Rect (x,y,w,h), Quaternion (Euler x,y,z), Bounds (cx,cy,cz,sx,sy,sz); null;
-// &Path = that object (GameObject), its Transform, or its component of the field's type; [v1 v2] = array or List<T>;
-// {field=value ...} = an inline [Serializable] instance; clip:Name:seconds = silent AudioClip; tex:Name:w:h = blank
-// Texture2D; mat:Name = Material; anim:Name:seconds = AnimationClip. Other fields keep the serializer defaults.
+// &Path = that object of this file (&#Tag: the live scene object with that tag), its Transform, or its component of the
+// field's type; [v1 v2] = array or List<T>; {field=value ...} = an inline [Serializable] instance;
+// clip:Name:seconds = silent AudioClip; tex:Name:w:h = blank Texture2D; mat:Name = Material; anim:Name:seconds =
+// AnimationClip. Other fields keep the serializer defaults.
 // Objects read are assets: outside the scene, never messaged, until Instantiate clones them.
 using System;
 using System.Collections;
@@ -167,7 +168,8 @@ namespace UnityEngine
 
         static object Reference(string path, Type type, Context ctx)
         {
-            if (!ctx.Objects.TryGetValue(path, out var go)) throw new FormatException("no object '" + path + "' in this file");
+            GameObject go = path.StartsWith("#") ? GameObject.FindWithTag(path.Substring(1)) : ctx.Objects.TryGetValue(path, out var o) ? o : null;
+            if (go == null) throw new FormatException("no object '" + path + "' in this file or the scene");
             if (type.IsAssignableFrom(typeof(GameObject))) return go;
             if (typeof(Component).IsAssignableFrom(type)) return go.GetComponent(type) ?? throw new FormatException("'" + path + "' has no " + type.Name);
             throw new FormatException("a reference can't go in a " + type.Name);

@@ -9,9 +9,9 @@ public class tk2dBaseSprite : MonoBehaviour
 
 	public string collection = "";
 
-	Color mColor = Color.white;
-	Vector3 mScale = Vector3.one;
-	int mSpriteId;
+	[SerializeField] Color mColor = Color.white;
+	[SerializeField] Vector3 mScale = Vector3.one;
+	[SerializeField] int mSpriteId;
 	Mesh mMesh;
 
 	public Color color { get { return mColor; } set { mColor = value; } }

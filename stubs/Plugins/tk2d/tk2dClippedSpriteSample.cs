@@ -3,8 +3,8 @@ using UnityEngine;
 
 public class tk2dClippedSpriteSample : tk2dBaseSprite
 {
-	Vector2 mClipBottomLeft = Vector2.zero;
-	Vector2 mClipTopRight = Vector2.one;
+	[SerializeField] Vector2 mClipBottomLeft = Vector2.zero;
+	[SerializeField] Vector2 mClipTopRight = Vector2.one;
 
 	public Mesh mesh { get { return BuiltMesh; } }
 	public Vector2 clipBottomLeft { get { return mClipBottomLeft; } set { mClipBottomLeft = value; Build(); } }

@@ -3,11 +3,11 @@ using UnityEngine;
 
 public class tk2dTextMesh : MonoBehaviour
 {
-	string mText = "";
+	[SerializeField] string mText = "";
 	string mCommitted;
-	Color mColor = Color.white;
-	Vector3 mScale = Vector3.one;
-	int mMaxChars = 16;
+	[SerializeField] Color mColor = Color.white;
+	[SerializeField] Vector3 mScale = Vector3.one;
+	[SerializeField] int mMaxChars = 16;
 	Mesh mMesh;
 
 	public string text { get { return mText; } set { mText = value; } }
