@@ -51,6 +51,20 @@ public static class Player
 		new GameObject("AudioManager").AddComponent<AudioManager>();
 		new GameObject("InputManager").AddComponent<InputManager>();
 		new GameObject("Instantiate_Loading").AddComponent<Instantiate_Loading>();
+		new GameObject("ParticleEffectFactory").AddComponent<ParticleEffectFactoryInterface>();
+		// Spawn points as the wave and smart-bomb data name them: below the view, forward (up) = launch direction.
+		SpawnPointManager spawns = new GameObject("SpawnPointManager").AddComponent<SpawnPointManager>();
+		string[] names = { "SpawnLeft", "SpawnMidLeft", "SpawnCenter", "SpawnMidRight", "SpawnRight", "SmartBomb_Spawn", "SmartBomb_Return" };
+		float[] xs = { -5f, -2.5f, 0f, 2.5f, 5f, -6f, 6f };
+		spawns.spawnPoints = new SpawnPointManager.SpawnPoint[names.Length];
+		for (int i = 0; i < names.Length; i++)
+		{
+			Transform point = new GameObject(names[i]).transform;
+			point.parent = spawns.transform;
+			point.position = new Vector3(xs[i], -6.5f, 0f);
+			point.rotation = Quaternion.LookRotation(Vector3.up, -Vector3.forward);
+			spawns.spawnPoints[i] = new SpawnPointManager.SpawnPoint { transform = point };
+		}
 	}
 
 	// One input line, applied between frames.
