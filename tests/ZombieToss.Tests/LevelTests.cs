@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Chapter 1 level 1 played from the start, as the player's commands drive it: taps, swipes and keys on the 960x640 screen.
+public class LevelTests : GameTest
+{
+	static Game Game { get { return Game.Instance; } }
+	static GUIManager Gui { get { return GUIManager.Instance; } }
+
+	// the chapter menu, chapter 1, level 1, then the load and the intro countdown
+	void PlayLevel1()
+	{
+		Player.Boot(Player.FindDataPath(), save);
+		HeadlessPlayer.Frames(300);
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(192, 352);
+		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(Game.GameStarted);
+	}
+
+	// frames until done, at most max
+	static bool Until(Func<bool> done, int max)
+	{
+		for (int i = 0; i < max && !done(); i++)
+			HeadlessPlayer.Step();
+		return done();
+	}
+
+	// blade strokes across the screen, right then left, until done
+	static bool SwipeUntil(Func<bool> done, int max)
+	{
+		for (int i = 0; i < max && !done(); i++)
+		{
+			HeadlessPlayer.Swipe(40, 300, 920, 340, 6);
+			HeadlessPlayer.Frames(3);
+			HeadlessPlayer.Swipe(920, 420, 40, 380, 6);
+			HeadlessPlayer.Frames(3);
+		}
+		return done();
+	}
+
+	static bool InMenu()
+	{
+		return !StateMachine.MainInstance().isInGameState() && Gui.menuState == GUIManager.MenuStates.ChapterSelect && Gui.menuLoaded;
+	}
+
+	[Fact]
+	public void CuttingEveryWaveWinsTheLevelAndTheRewardsAreSaved()
+	{
+		PlayLevel1();
+		Assert.True(SwipeUntil(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverSuccess, 150));
+		Assert.True(Game.CurrentScore > 0);
+		Assert.Equal(0, Game.RemainingWaves);
+		Assert.Equal((3, 50), (ChapterManager.Instance.KeysEarned(), User.MainUser().GetSoftCurrency()));
+		Assert.True(ChapterManager.Instance.GetLevelUnlocked(0, 1));
+
+		// GameEnded saves before the screen's first Start applies the rewards; leaving the game saves them
+		HeadlessPlayer.Quit();
+		Relaunch();
+		Player.Boot(Player.FindDataPath(), save);
+		HeadlessPlayer.Frames(300);
+		Assert.Equal((3, 50), (ChapterManager.Instance.KeysEarned(), User.MainUser().GetSoftCurrency()));
+		Assert.True(ChapterManager.Instance.GetLevelUnlocked(0, 1));
+		Assert.True(ChapterManager.Instance.BestScoreInLevel(0, 0) > 0);
+	}
+
+	[Fact]
+	public void UncutZombiesCostHealthUntilTheLevelIsLostAndMenuGoesBackToTheChapters()
+	{
+		PlayLevel1();
+		int health = Game.CurrentHealth;
+		Assert.True(Until(() => Game.CurrentHealth < health, 900));
+		Assert.True(Until(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverFailure, 1500));
+		Assert.Equal((0, GUIManager.OverlayStates.None), (Game.CurrentHealth, Gui.lastOverlay));
+
+		HeadlessPlayer.Tap(352, 128);
+		Assert.True(Until(InMenu, 300));
+		Assert.False(ChapterManager.Instance.GetLevelUnlocked(0, 1));
+		Assert.Equal(0, User.MainUser().GetSoftCurrency());
+	}
+
+	[Fact]
+	public void AVaccineRevivesWithFullHealthOnceAndGivingUpLosesTheLevel()
+	{
+		PlayLevel1();
+		Inventory.Instance.AddConsumableQuantity(Inventory.Resurrect, 2);
+		Assert.True(Until(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverVaccine, 1500));
+		Assert.Equal(0, Game.CurrentHealth);
+
+		HeadlessPlayer.Tap(352, 160);
+		Assert.Equal(GUIManager.OverlayStates.None, Gui.activeOverlay);
+		Assert.Equal(Game.TotalHealth, Game.CurrentHealth);
+		Assert.Equal(1, Inventory.Instance.GetConsumableQuantity(Inventory.Resurrect));
+		Assert.True(Game.GameStarted);
+
+		// play goes on until the next death; giving up then ends the level, the vaccine kept
+		Assert.True(Until(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverVaccine, 1500));
+		HeadlessPlayer.Tap(608, 160);
+		HeadlessPlayer.Frames(2);
+		Assert.Equal(GUIManager.OverlayStates.GameOverFailure, Gui.activeOverlay);
+		Assert.Equal(1, Inventory.Instance.GetConsumableQuantity(Inventory.Resurrect));
+	}
+
+	[Fact]
+	public void PauseStopsTheLevelResumeGoesOnAndQuitAfterConfirmingGoesToTheMenu()
+	{
+		PlayLevel1();
+		HeadlessPlayer.Tap(921, 512);
+		HeadlessPlayer.Frames(2);
+		Assert.Equal(GUIManager.OverlayStates.Pause, Gui.activeOverlay);
+		Assert.True(Game.isPaused);
+		Assert.Equal(0f, GameTime.timeScale);
+		float time = Game.currentTime;
+		HeadlessPlayer.Frames(60);
+		Assert.Equal(time, Game.currentTime);
+
+		HeadlessPlayer.Tap(480, 384);
+		Assert.Equal(GUIManager.OverlayStates.None, Gui.activeOverlay);
+		Assert.True(Until(() => !Game.isPaused, 60));
+		HeadlessPlayer.Frames(10);
+		Assert.True(Game.currentTime > time);
+
+		// the back key pauses too; quit asks first, and No stays in the paused level
+		HeadlessPlayer.Key(KeyCode.Escape);
+		HeadlessPlayer.Frames(2);
+		Assert.Equal(GUIManager.OverlayStates.Pause, Gui.activeOverlay);
+		HeadlessPlayer.Tap(480, 192);
+		HeadlessPlayer.Frames(2);
+		Assert.True(Gui.IsConfirmationWindowOpen());
+		HeadlessPlayer.Tap(608, 224);
+		HeadlessPlayer.Frames(2);
+		Assert.False(Gui.IsConfirmationWindowOpen());
+		Assert.True(StateMachine.MainInstance().isInGameState() && Game.isPaused);
+
+		HeadlessPlayer.Tap(480, 192);
+		HeadlessPlayer.Frames(2);
+		HeadlessPlayer.Tap(352, 224);
+		Assert.True(Until(InMenu, 300));
+	}
+
+	[Fact]
+	public void KillsChargeTheGaugeAndTheFullGaugeFiresTheSmartBombThatKillsWhatIsInView()
+	{
+		PlayLevel1();
+		ForceGauge gauge = Game.cutManager.forceGauge;
+		HeadlessPlayer.SendMessage("UI Camera(Clone)", "ActivateBomb", null);
+		Assert.False(gauge.IsInSlowMo);
+
+		Assert.True(SwipeUntil(() => gauge.IsCurrentRewardMaxed(), 150));
+		List<Target> inView = null;
+		Assert.True(Until(() => (inView = GameFactory.Instance.activeTargets.FindAll(t => !t.IsDead() && t.targetModel.isInFrustrum())).Count > 0, 300));
+		int score = Game.CurrentScore;
+		HeadlessPlayer.SendMessage("UI Camera(Clone)", "ActivateBomb", null);
+		Assert.True(gauge.IsInSlowMo);
+		Assert.False(gauge.IsCurrentRewardMaxed());
+		Assert.True(Until(() => !gauge.IsInSlowMo, 600));
+		Assert.True(Game.CurrentScore > score);
+		Assert.All(inView, t => Assert.True(t.IsDead()));
+	}
+}
