@@ -1,52 +1,31 @@
 using System;
 using System.IO;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
 public class StoreTests : GameTest
 {
-	// The store screen as the menu bundle would hold it: the list with its row prefab, the item overlay and its buttons.
-	const string StoreBundle = @"
-Store @GUI ; StoreGUI categoryTransform=&Store/Categories itemsTransform=&Store/Items detachItemsTransform=&Store/Items/Detach storeItemOverlay=&Store/Overlay
-Store/Categories @GUI
-Store/Items @GUI
-Store/Items/Detach @GUI
-Store/Items/Detach/List @GUI ; StoreList store=&Store containedObjectPrefab=&Row
-Store/Overlay @GUI ; StoreItemOverlay displayName=&Store/Overlay/Name description=&Store/Overlay/Text icon=&Store/Overlay/Icon cost=&Store/Overlay/Cost costText=&Store/Overlay/Price buyButton=&Store/Overlay/Buy goldPurchaseButton=&Store/Overlay/Teeth equipButton=&Store/Overlay/Equip
-Store/Overlay/Name @GUI ; tk2dTextMesh
-Store/Overlay/Text @GUI ; tk2dTextMesh
-Store/Overlay/Icon @GUI ; tk2dSprite
-Store/Overlay/Cost @GUI ; tk2dSprite
-Store/Overlay/Price @GUI ; tk2dTextMesh
-Store/Overlay/Buy @GUI ; tk2dSprite ; BoxCollider ; tk2dButton targetObject=&Store messageName=""BuyItem""
-Store/Overlay/Teeth @GUI ; tk2dSprite ; BoxCollider ; tk2dButton targetObject=&Store messageName=""BuyMoney""
-Store/Overlay/Equip @GUI ; tk2dSprite ; BoxCollider ; tk2dButton targetObject=&Store messageName=""EquipItem""
-Row @GUI ; tk2dSprite ; ScrollableButton ; StoreListItem button=&Row background=&Row displayName=&Row/Name descriptorText=&Row/Text icon=&Row/Icon moneyBacking=&Row/Backing moneyIcon=&Row/MoneyIcon moneyText=&Row/Money stamp=&Row/Stamp stampText=&Row/Stamp/Count usingEquipSprite=&Row/Using
-Row/Name @GUI ; tk2dTextMesh
-Row/Text @GUI ; tk2dTextMesh
-Row/Icon @GUI ; tk2dSprite
-Row/Backing @GUI ; tk2dSprite
-Row/MoneyIcon @GUI ; tk2dSprite
-Row/Money @GUI ; tk2dTextMesh
-Row/Stamp @GUI ; tk2dSprite
-Row/Stamp/Count @GUI ; tk2dTextMesh
-Row/Using @GUI ; tk2dSprite
-";
-
 	static void BootToMenu(string save)
 	{
 		Player.Boot(Player.FindDataPath(), save);
 		HeadlessPlayer.Frames(300);
 	}
 
+	// the chapter menu's store button (bottom right)
 	static StoreGUI OpenStore()
 	{
-		AssetBundle bundle = AssetBundle.CreateFromMemory(Encoding.UTF8.GetBytes(StoreBundle)).assetBundle;
-		GameObject store = (GameObject)UnityEngine.Object.Instantiate(bundle.Load("Store"));
-		store.name = "Store";
+		HeadlessPlayer.Tap(896, 48);
+		HeadlessPlayer.Frames(30);
+		return (StoreGUI)UnityEngine.Object.FindObjectOfType(typeof(StoreGUI));
+	}
+
+	// a category tab (left column), then a row of the list
+	static void Pick(float categoryY, float rowY)
+	{
+		HeadlessPlayer.Tap(112, categoryY);
 		HeadlessPlayer.Frames(10);
-		return store.GetComponent<StoreGUI>();
+		HeadlessPlayer.Tap(700, rowY);
+		HeadlessPlayer.Frames(10);
 	}
 
 	static StoreItem Item(string id)
@@ -66,9 +45,9 @@ Row/Using @GUI ; tk2dSprite
 		StoreGUI store = OpenStore();
 		User.MainUser().AdjustSoftCurrency(1000);
 
-		store.DisplayItemOverlay(Item(Inventory.HealthPack));
+		Pick(240, 387);	// Supplies, the health pack
 		Assert.Equal((true, false), Buttons(store));
-		store.SendMessage("BuyItem");
+		HeadlessPlayer.Tap(368, 176);
 		Assert.Equal(600, User.MainUser().GetSoftCurrency());
 		Assert.Equal(1, Inventory.Instance.GetConsumableQuantity(Inventory.HealthPack));
 		Assert.False(store.storeItemOverlay.gameObject.active);
@@ -86,12 +65,12 @@ Row/Using @GUI ; tk2dSprite
 		HeadlessPlayer.SendMessage("Store", "iap_callback", "0");
 		Assert.Equal(8, User.MainUser().GetHardCurrency());
 
-		store.DisplayItemOverlay(Item("30000000000001"));
+		Pick(160, 513);	// Gold teeth, 10 for 2 yuan
 		Assert.Equal((true, false), Buttons(store));
 		StringWriter log = new StringWriter();
 		TextWriter stdout = Console.Out;
 		Console.SetOut(log);
-		try { store.SendMessage("BuyItem"); }
+		try { HeadlessPlayer.Tap(368, 176); }
 		finally { Console.SetOut(stdout); }
 		Assert.Contains("ZombieTossActivity.CallStatic pay(30000000000001)", log.ToString());
 		HeadlessPlayer.Frames(30);
@@ -103,6 +82,10 @@ Row/Using @GUI ; tk2dSprite
 		Assert.Equal(18, User.MainUser().GetHardCurrency());
 		Assert.False(store.storeItemOverlay.gameObject.active);
 		Assert.True(File.Exists(Path.Combine(save, "Data", "Saves", "UserSave.dat")));
+
+		HeadlessPlayer.Tap(64, 48);
+		HeadlessPlayer.Frames(30);
+		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
 	}
 
 	[Fact]
