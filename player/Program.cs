@@ -52,6 +52,7 @@ public static class Player
 		new GameObject("InputManager").AddComponent<InputManager>();
 		new GameObject("Instantiate_Loading").AddComponent<Instantiate_Loading>();
 		new GameObject("ParticleEffectFactory").AddComponent<ParticleEffectFactoryInterface>();
+		new GameObject("RateMeListener").AddComponent<RateMeListener>(); // answers the native rate-me dialog
 		// Spawn points as the wave and smart-bomb data name them: below the view, forward (up) = launch direction.
 		SpawnPointManager spawns = new GameObject("SpawnPointManager").AddComponent<SpawnPointManager>();
 		string[] names = { "SpawnLeft", "SpawnMidLeft", "SpawnCenter", "SpawnMidRight", "SpawnRight", "SmartBomb_Spawn", "SmartBomb_Return" };

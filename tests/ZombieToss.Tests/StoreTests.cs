@@ -89,6 +89,16 @@ public class StoreTests : GameTest
 	}
 
 	[Fact]
+	public void TheRateMeDialogsAnswerGivesTwoGoldTeeth()
+	{
+		BootToMenu(save);
+		Player.Command("send RateMeListener OnRateMeSuccess ok");
+		Assert.Equal(10, User.MainUser().GetHardCurrency());
+		Player.Command("send RateMeListener OnRateMeCancel ok");
+		Assert.Equal(10, User.MainUser().GetHardCurrency());
+	}
+
+	[Fact]
 	public void ThePurchaseServiceFailsAndAPurchaseLeftPendingRestoresNothing()
 	{
 		Directory.CreateDirectory(Path.Combine(save, "system"));
