@@ -58,11 +58,10 @@ namespace UnityEngine
                 if (m_States != null) return m_States;
                 m_States = new List<AnimationState>();
                 if (clip != null) m_States.Add(new AnimationState(clip));
-                foreach (var c in clips) if (c != null && Find(c.name) == null) m_States.Add(new AnimationState(c));
+                foreach (var c in clips) if (c != null && this[c.name] == null) m_States.Add(new AnimationState(c));
                 return m_States;
             }
         }
-        AnimationState Find(string name) => m_States.Find(s => s.name == name);
 
         public AnimationState this[string name] => States.Find(s => s.name == name);
         public int GetClipCount() => States.Count;
@@ -93,11 +92,7 @@ namespace UnityEngine
         {
             if (playAutomatically && m_Enabled) Play();
         }
-        internal override void CopyTo(Component clone, Func<object, object> refs)
-        {
-            var a = (Animation)clone;
-            a.clip = clip; a.clips = (AnimationClip[])clips.Clone(); a.playAutomatically = playAutomatically;
-            a.localBounds = localBounds; a.m_Enabled = m_Enabled;
-        }
+        // A copy builds its own states.
+        internal override void CopyTo(Component clone, Func<object, object> refs) { base.CopyTo(clone, refs); ((Animation)clone).m_States = null; }
     }
 }

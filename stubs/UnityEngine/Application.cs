@@ -31,7 +31,7 @@ namespace UnityEngine
     {
         public static int width => 960;
         public static int height => 640;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
+        public static ScreenOrientation orientation => ScreenOrientation.LandscapeLeft;
         public static int sleepTimeout { get; set; }
     }
 

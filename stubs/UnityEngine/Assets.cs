@@ -32,12 +32,6 @@ namespace UnityEngine
         Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
         Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source)
-        {
-            name = source.name; shader = source.shader; mainTexture = source.mainTexture;
-            m_Colors = new Dictionary<string, Color>(source.m_Colors);
-            m_Floats = new Dictionary<string, float>(source.m_Floats);
-        }
         public Shader shader { get; set; }
         public Texture mainTexture { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }

@@ -9,21 +9,16 @@ namespace UnityEngine
         Vector3 mCenter, mExtents;
         public Bounds(Vector3 center, Vector3 size) { mCenter = center; mExtents = size * 0.5f; }
         public Vector3 center { get => mCenter; set => mCenter = value; }
-        public Vector3 extents { get => mExtents; set => mExtents = value; }
+        public Vector3 extents => mExtents;
         public Vector3 size { get => mExtents * 2f; set => mExtents = value * 0.5f; }
-        public Vector3 min { get => mCenter - mExtents; set => SetMinMax(value, max); }
-        public Vector3 max { get => mCenter + mExtents; set => SetMinMax(min, value); }
+        public Vector3 min => mCenter - mExtents;
+        public Vector3 max => mCenter + mExtents;
         public void SetMinMax(Vector3 min, Vector3 max) { mExtents = (max - min) * 0.5f; mCenter = min + mExtents; }
         public void Encapsulate(Vector3 point)
         {
             Vector3 a = min, b = max;
             SetMinMax(new Vector3(Math.Min(a.x, point.x), Math.Min(a.y, point.y), Math.Min(a.z, point.z)),
                       new Vector3(Math.Max(b.x, point.x), Math.Max(b.y, point.y), Math.Max(b.z, point.z)));
-        }
-        public bool Contains(Vector3 p)
-        {
-            Vector3 a = min, b = max;
-            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
         }
         public bool Intersects(Bounds bounds)
         {

@@ -7,35 +7,31 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         static readonly List<Camera> sAll = new List<Camera>();
-        float mAspect = -1f;
 
         public Camera() { sAll.Add(this); }
 
-        static List<Camera> Live()
+        static List<Camera> All()
         {
             sAll.RemoveAll(c => c == null);
-            return sAll.FindAll(c => c.enabled && c.gameObject != null && c.gameObject.InScene && c.gameObject.active);
+            return sAll;
         }
-        public static Camera main => Live().Find(c => c.CompareTag("MainCamera"));
+        static bool Live(Camera c) => c.enabled && c.gameObject.Live;
+        public static Camera main => All().Find(c => Live(c) && c.CompareTag("MainCamera"));
         public static Camera mainCamera => main;
-        public static Camera[] allCameras => Live().ToArray();
+        public static Camera[] allCameras => All().FindAll(Live).ToArray();
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float near { get => nearClipPlane; set => nearClipPlane = value; }
+        public float near => nearClipPlane;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float aspect { get => mAspect > 0 ? mAspect : pixelHeight > 0 ? pixelWidth / pixelHeight : 1f; set => mAspect = value; }
+        public float aspect => pixelHeight > 0 ? pixelWidth / pixelHeight : 1f;
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0.02f);
         public CameraClearFlags clearFlags { get; set; }
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public Rect pixelRect
-        {
-            get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); }
-            set => rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height);
-        }
+        public Rect pixelRect { get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); } }
         public float pixelWidth => pixelRect.width;
         public float pixelHeight => pixelRect.height;
 

@@ -82,11 +82,8 @@ namespace UnityEngine
             foreach (var p in pairs)
             {
                 if (IsEngineType(p.Key.GetType())) p.Key.CopyTo(p.Value, refs);
-                else
-                {
-                    foreach (var f in SerializedFields(p.Key.GetType())) f.SetValue(p.Value, CopyValue(f.GetValue(p.Key), refs, 0));
-                    if (p.Key is Behaviour b) ((Behaviour)p.Value).m_Enabled = b.m_Enabled;
-                }
+                else foreach (var f in SerializedFields(p.Key.GetType())) f.SetValue(p.Value, CopyValue(f.GetValue(p.Key), refs, 0));
+                if (p.Key is Behaviour b) ((Behaviour)p.Value).m_Enabled = b.m_Enabled;
             }
             if (position.HasValue) root.transform.position = position.Value;
             if (rotation.HasValue) root.transform.rotation = rotation.Value;
@@ -164,7 +161,6 @@ namespace UnityEngine
                 object v = f.GetValue(src);
                 f.SetValue(dst, v is Object || v is Array || v != null && IsList(v.GetType()) ? CopyValue(v, refs, 0) : v);
             }
-            if (src is Behaviour b) ((Behaviour)dst).m_Enabled = b.m_Enabled;
         }
     }
 }

@@ -29,8 +29,8 @@ namespace UnityEngine
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
-            if (!WorldBox.Raycast(ray, maxDistance, out float d, out Vector3 n)) return false;
-            hitInfo = new RaycastHit { collider = this, distance = d, point = ray.GetPoint(d), normal = n };
+            if (!WorldBox.Raycast(ray, maxDistance, out float d)) return false;
+            hitInfo = new RaycastHit { collider = this, distance = d };
             return true;
         }
     }
@@ -100,10 +100,10 @@ namespace UnityEngine
         }
 
         // Slab test; a ray that starts inside the box does not hit it.
-        public bool Raycast(Ray ray, float maxDistance, out float dist, out Vector3 normal)
+        public bool Raycast(Ray ray, float maxDistance, out float dist)
         {
             float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
-            normal = Vector3.zero; dist = 0;
+            dist = 0;
             Vector3 o = ray.origin - c;
             for (int i = 0; i < 3; i++)
             {
@@ -111,7 +111,7 @@ namespace UnityEngine
                 if (Math.Abs(v) < 1e-9f) { if (Math.Abs(p) > e) return false; continue; }
                 float t1 = (-e - p) / v, t2 = (e - p) / v;
                 if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
-                if (t1 > tmin) { tmin = t1; normal = v > 0 ? -ax[i] : ax[i]; }
+                if (t1 > tmin) tmin = t1;
                 if (t2 < tmax) tmax = t2;
             }
             if (tmin < 0 || tmin > tmax || tmin > maxDistance) return false;

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's Component and Behaviour: the link to the GameObject and the enabled flag.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -22,11 +21,9 @@ namespace UnityEngine
         public Component GetComponent(string type) => m_GameObject.GetComponent(type);
         public T GetComponentInChildren<T>() where T : Component => m_GameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() where T : Component => m_GameObject.GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T[] GetComponents<T>() where T : Component => m_GameObject.GetComponents<T>();
         public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
         public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_GameObject.SendMessage(methodName, value);
 
         // Engine hooks: the object became active (or the component was added to an active object), or inactive.
         internal virtual void Activated() { }

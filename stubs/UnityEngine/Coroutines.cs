@@ -14,9 +14,8 @@ namespace UnityEngine
     public sealed class WaitForEndOfFrame : YieldInstruction { }
     public class AsyncOperation : YieldInstruction
     {
-        internal bool m_Done = true;
         internal int m_ReadyFrame;
-        public bool isDone => m_Done && Time.frameCount >= m_ReadyFrame;
+        public bool isDone => Time.frameCount >= m_ReadyFrame;
         public float progress => isDone ? 1f : 0f;
     }
 
@@ -43,7 +42,7 @@ namespace UnityEngine
         {
             if (routine == null) return null;
             var go = owner.gameObject;
-            if (Object.IsNull(go) || !go.m_Active || !go.InScene)
+            if (Object.IsNull(go) || !go.Live)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;

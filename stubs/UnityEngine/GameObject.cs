@@ -13,7 +13,6 @@ namespace UnityEngine
         internal readonly bool m_IsAsset;
         string m_Tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
         internal GameObject(string name, bool asset)
         {
@@ -26,6 +25,7 @@ namespace UnityEngine
 
         internal static GameObject[] SceneSnapshot() => s_Scene.ToArray();
         internal bool InScene => !m_IsAsset && !m_Destroyed;
+        internal bool Live => m_Active && InScene;
 
         public Transform transform => m_Transform;
         public GameObject gameObject => this;
@@ -88,8 +88,8 @@ namespace UnityEngine
         public Component GetComponent(string type)
         {
             foreach (var c in m_Components)
-                for (var t = c.GetType(); t != null && t != typeof(Component); t = t.BaseType)
-                    if (!c.m_Destroyed && t.Name == type) return c;
+                if (!c.m_Destroyed)
+                    for (var t = c.GetType(); t != typeof(Component); t = t.BaseType) if (t.Name == type) return c;
             return null;
         }
         public T[] GetComponents<T>() where T : Component
@@ -155,7 +155,7 @@ namespace UnityEngine
         void DestroyTree()
         {
             if (m_Destroyed) return;
-            foreach (var c in m_Components.ToArray()) if (!(c is Transform)) c.Teardown();
+            foreach (var c in m_Components.ToArray()) c.Teardown();
             foreach (Transform child in m_Transform.ChildrenSnapshot()) child.gameObject.DestroyTree();
             m_Transform.DetachFromParent();
             foreach (var c in m_Components) c.m_Destroyed = true;

@@ -94,12 +94,6 @@ namespace UnityEngine
             else go.SendMessage(method, arg);
         }
 
-        // The app going to the background (true) and coming back (false): OnApplicationPause to every running behaviour.
-        public static void Pause(bool paused)
-        {
-            foreach (var b in MonoBehaviour.LiveSnapshot()) if (b.Runs) b.Call("OnApplicationPause", paused);
-        }
-
         // Set once the application has quit (by the game's Application.Quit or the player's own quit).
         public static bool HasQuit { get; private set; }
 

@@ -7,7 +7,7 @@ namespace UnityEngine
     {
         static Vector3 s_MousePosition;
         static bool s_Held, s_Down, s_Up;
-        static Touch[] s_Touches = new Touch[0];
+        static Touch[] s_Touches = System.Array.Empty<Touch>();
         static readonly HashSet<KeyCode> s_KeysDown = new HashSet<KeyCode>();
 
         public static Vector3 mousePosition => s_MousePosition;
@@ -29,7 +29,7 @@ namespace UnityEngine
             s_Down = phase == TouchPhase.Began;
             s_Up = phase == TouchPhase.Ended || phase == TouchPhase.Canceled;
             s_Held = !s_Up;
-            s_Touches = new[] { new Touch(0, position, delta, phase) };
+            s_Touches = new[] { new Touch(position, delta, phase) };
         }
         internal static void PressKey(KeyCode key) => s_KeysDown.Add(key);
 
@@ -38,14 +38,14 @@ namespace UnityEngine
         {
             s_Down = s_Up = false;
             s_KeysDown.Clear();
-            if (!s_Held) s_Touches = new Touch[0];
-            else s_Touches = new[] { new Touch(0, s_Touches[0].position, Vector2.zero, TouchPhase.Stationary) };
+            if (!s_Held) s_Touches = System.Array.Empty<Touch>();
+            else s_Touches[0] = new Touch(s_Touches[0].position, Vector2.zero, TouchPhase.Stationary);
         }
         internal static void Reset()
         {
             s_MousePosition = Vector3.zero;
             s_Held = s_Down = s_Up = false;
-            s_Touches = new Touch[0];
+            s_Touches = System.Array.Empty<Touch>();
             s_KeysDown.Clear();
         }
     }

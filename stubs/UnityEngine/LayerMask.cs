@@ -11,7 +11,6 @@ namespace UnityEngine
         }
         public int value { get; set; }
         public static int NameToLayer(string layerName) => System.Array.IndexOf(sNames, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? sNames[layer] ?? "" : "";
         public static implicit operator LayerMask(int intVal) => new LayerMask { value = intVal };
         public static implicit operator int(LayerMask mask) => mask.value;
     }

@@ -15,12 +15,11 @@ namespace UnityEngine
         public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
-        internal bool Runs => !m_Destroyed && m_Enabled && m_Awoken && m_GameObject != null && m_GameObject.m_Active && m_GameObject.InScene;
+        internal bool Runs => !m_Destroyed && m_Enabled && m_Awoken && m_GameObject != null && m_GameObject.Live;
         internal static MonoBehaviour[] LiveSnapshot() => s_Live.ToArray();
         internal static void ClearLive() => s_Live.Clear();
 
-        internal void Call(string message) => Messages.Invoke(this, message, null, false, true);
-        internal void Call(string message, object arg) => Messages.Invoke(this, message, arg, true, true);
+        internal void Call(string message) => Messages.Invoke(this, message, null, false);
 
         internal override void Activated()
         {
@@ -43,7 +42,7 @@ namespace UnityEngine
         }
         internal override void EnabledChanged()
         {
-            if (!m_Awoken || m_GameObject == null || !m_GameObject.m_Active || !m_GameObject.InScene) return;
+            if (!m_Awoken || m_GameObject == null || !m_GameObject.Live) return;
             if (m_Enabled && !m_OnEnableSent) { m_OnEnableSent = true; Call("OnEnable"); }
             else if (!m_Enabled && m_OnEnableSent) { m_OnEnableSent = false; Call("OnDisable"); }
         }
@@ -57,19 +56,15 @@ namespace UnityEngine
         {
             if (m_Started) return;
             m_Started = true;
-            if (Messages.Find(GetType(), "Start", null, false) is MethodInfo m && typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
-            {
-                try { StartCoroutine((IEnumerator)m.Invoke(this, null)); }
-                catch (TargetInvocationException e) { Messages.LogException(e.InnerException); }
-            }
-            else Call("Start");
+            Call("Start");
         }
 
         public Coroutine StartCoroutine(IEnumerator routine) => Coroutine.Start(this, routine, null);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
+        public Coroutine StartCoroutine(string methodName) => StartNamed(methodName, null, false);
+        public Coroutine StartCoroutine(string methodName, object value) => StartNamed(methodName, value, true);
+        Coroutine StartNamed(string methodName, object value, bool hasArg)
         {
-            var m = Messages.Find(GetType(), methodName, value, value != null);
+            var m = Messages.Find(GetType(), methodName, value, hasArg);
             if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
             {
                 Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
@@ -120,23 +115,22 @@ namespace UnityEngine
             foreach (var c in candidates)
             {
                 if (c.param == null) { if (none.m == null) none = c; continue; }
-                bool fits = arg == null ? !c.param.IsValueType || Nullable.GetUnderlyingType(c.param) != null : c.param.IsInstanceOfType(arg);
+                bool fits = hasArg && (arg == null ? !c.param.IsValueType || Nullable.GetUnderlyingType(c.param) != null : c.param.IsInstanceOfType(arg));
                 if (fits && one.m == null) one = c;
             }
-            return hasArg ? one.m != null ? one : none : none.m != null ? none : one;
+            return one.m != null ? one : none;
         }
 
-        internal static bool Invoke(Component target, string name, object arg, bool hasArg, bool exact = false)
+        internal static void Invoke(Component target, string name, object arg, bool hasArg)
         {
             var c = Pick(Candidates(target.GetType(), name), arg, hasArg);
-            if (c.m == null || exact && (c.param != null) != hasArg) return false;
+            if (c.m == null) return;
             try
             {
                 var result = c.m.Invoke(target, c.param == null ? null : new[] { arg });
                 if (result is IEnumerator routine && target is MonoBehaviour mb) mb.StartCoroutine(routine);
             }
             catch (TargetInvocationException e) { LogException(e.InnerException); }
-            return true;
         }
 
         internal static void Send(GameObject go, string name, object arg, bool hasArg)

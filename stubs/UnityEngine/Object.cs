@@ -74,6 +74,7 @@ namespace UnityEngine
 
         internal static void ProcessPendingDestroys(bool all)
         {
+            if (s_PendingDestroy.Count == 0) return;
             var due = new List<Object>();
             for (int i = 0; i < s_PendingDestroy.Count; i++)
             {

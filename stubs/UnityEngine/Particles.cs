@@ -3,15 +3,14 @@ namespace UnityEngine
 {
     public sealed class ParticleEmitter : Component
     {
-        internal int m_Emitted;
-        public void Emit() => m_Emitted++;
+        public void Emit() { }
     }
 
     public sealed class ParticleSystem : Component
     {
         bool m_Playing;
         float m_Time, m_Since;
-        public float duration { get; private set; } = 5f;
+        public float duration { get; } = 5f;
         public bool loop { get; set; } = true;
         public float startDelay { get; set; }
         public bool playOnAwake { get; set; } = true;

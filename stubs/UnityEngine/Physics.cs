@@ -1,5 +1,4 @@
-// Stand-in for UnityEngine's Physics: gravity, layer-collision matrix, raycasts against box colliders,
-// and the fixed-step simulation (rigidbody motion, trigger enter/exit messages) the frame loop runs.
+// Stand-in for UnityEngine's Physics: gravity, layer matrix, raycasts against box colliders, and the fixed step (bodies, triggers).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -35,7 +34,7 @@ namespace UnityEngine
         static List<Collider> LiveColliders()
         {
             Collider.sAll.RemoveAll(c => c == null);
-            return Collider.sAll.FindAll(c => c.enabled && c.gameObject != null && c.gameObject.InScene && c.gameObject.active);
+            return Collider.sAll.FindAll(c => c.enabled && c.gameObject.Live);
         }
 
         // Clears bodies, contacts, the ignore matrix and gravity (between tests).
@@ -84,7 +83,7 @@ namespace UnityEngine
                 {
                     Collider a = live[i], b = live[j];
                     if (!a.isTrigger && !b.isTrigger) continue;
-                    if (rbs[i] == null && rbs[j] == null || rbs[i] == rbs[j]) continue;
+                    if (rbs[i] == rbs[j]) continue;
                     if (GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
                     var key = (a, b);
                     tested.Add(key);

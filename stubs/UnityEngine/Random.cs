@@ -3,9 +3,8 @@ namespace UnityEngine
 {
     public sealed class Random
     {
-        static int sSeed;
         static System.Random sRandom = new System.Random(0);
-        public static int seed { get => sSeed; set { sSeed = value; sRandom = new System.Random(value); } }
+        public static int seed { set => sRandom = new System.Random(value); }
         public static float value => (float)sRandom.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * (float)sRandom.NextDouble();
         public static int Range(int min, int max) => max > min ? sRandom.Next(min, max) : min;

@@ -42,7 +42,7 @@ namespace UnityEngine
         {
             get
             {
-                if (!enabled || !gameObject.active || !gameObject.InScene) return false;
+                if (!enabled || !gameObject.Live) return false;
                 Camera cam = Camera.main;
                 return cam != null && GeometryUtility.TestPlanesAABB(GeometryUtility.CalculateFrustumPlanes(cam), bounds);
             }

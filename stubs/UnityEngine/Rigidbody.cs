@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Rigidbody : Component
     {
-        const float kMaxAngularVelocity = 7f;
+        const float kMaxAngularVelocity = 7f, kAngularDrag = 0.05f;
         internal static readonly List<Rigidbody> sAll = new List<Rigidbody>();
         Vector3 mAccel, mDeltaV, mAngAccel, mDeltaW;
 
@@ -14,9 +14,7 @@ namespace UnityEngine
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public float mass { get; set; } = 1f;
-        public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
 
@@ -56,9 +54,9 @@ namespace UnityEngine
         // One step of semi-implicit Euler from the current world pose; returns the new pose.
         internal void Integrate(float dt, out Vector3 pos, out Quaternion rot)
         {
-            Vector3 v = velocity + mDeltaV + ((useGravity ? Physics.gravity : Vector3.zero) + mAccel) * dt;
+            Vector3 v = velocity + mDeltaV + (Physics.gravity + mAccel) * dt;
             v *= Mathf.Clamp01(1f - drag * dt);
-            Vector3 w = (angularVelocity + mDeltaW + mAngAccel * dt) * Mathf.Clamp01(1f - angularDrag * dt);
+            Vector3 w = (angularVelocity + mDeltaW + mAngAccel * dt) * Mathf.Clamp01(1f - kAngularDrag * dt);
             if (w.magnitude > kMaxAngularVelocity) w = w.normalized * kMaxAngularVelocity;
             velocity = v;
             angularVelocity = w;

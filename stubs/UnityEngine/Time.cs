@@ -4,12 +4,12 @@ namespace UnityEngine
     public sealed class Time
     {
         internal const float FrameSeconds = 1f / 30f;
-        static float s_Time, s_LevelLoadTime, s_Realtime, s_FixedAccumulator, s_TimeScale = 1f, s_FixedDeltaTime = 0.02f;
+        static float s_Time, s_Realtime, s_FixedAccumulator, s_TimeScale = 1f, s_FixedDeltaTime = 0.02f;
         static int s_FrameCount;
         internal static bool s_InFixedStep;
 
         public static float time => s_Time;
-        public static float timeSinceLevelLoad => s_Time - s_LevelLoadTime;
+        public static float timeSinceLevelLoad => s_Time;
         public static float deltaTime => s_InFixedStep ? s_FixedDeltaTime : FrameSeconds * s_TimeScale;
         public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = value; }
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = value < 0 ? 0 : value; }
@@ -32,7 +32,7 @@ namespace UnityEngine
         }
         internal static void Reset()
         {
-            s_Time = s_LevelLoadTime = s_Realtime = s_FixedAccumulator = 0;
+            s_Time = s_Realtime = s_FixedAccumulator = 0;
             s_TimeScale = 1f; s_FixedDeltaTime = 0.02f; s_FrameCount = 0;
         }
     }

@@ -3,13 +3,12 @@ namespace UnityEngine
 {
     public struct Touch
     {
-        internal Touch(int fingerId, Vector2 position, Vector2 deltaPosition, TouchPhase phase)
+        internal Touch(Vector2 position, Vector2 deltaPosition, TouchPhase phase)
         {
-            this.fingerId = fingerId; this.position = position; this.deltaPosition = deltaPosition; this.phase = phase;
+            this.position = position; this.deltaPosition = deltaPosition; this.phase = phase;
         }
-        public int fingerId { get; internal set; }
-        public Vector2 position { get; internal set; }
-        public Vector2 deltaPosition { get; internal set; }
-        public TouchPhase phase { get; internal set; }
+        public Vector2 position { get; }
+        public Vector2 deltaPosition { get; }
+        public TouchPhase phase { get; }
     }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
         public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
         public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
-        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value.x, value.y, value.z); }
 
         public Vector3 position
         {
@@ -73,7 +72,6 @@ namespace UnityEngine
         public int GetChildCount() => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
         public IEnumerator GetEnumerator() => ChildrenSnapshot().GetEnumerator();
-        public Transform root => m_Parent == null ? this : m_Parent.root;
 
         public Transform Find(string name)
         {
@@ -96,10 +94,8 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (m_Parent != null) p = m_Parent.InverseTransformPoint(p);
-            return Div(InverseRotate(m_LocalRotation, p - m_LocalPosition), m_LocalScale);
+            return Div(Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition), m_LocalScale);
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => InverseRotate(rotation, d);
 
         public void Translate(Vector3 translation) => position = position + rotation * translation;
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
@@ -121,6 +117,5 @@ namespace UnityEngine
 
         static Vector3 Mul(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
-        static Vector3 InverseRotate(Quaternion q, Vector3 v) => Quaternion.Inverse(q) * v;
     }
 }

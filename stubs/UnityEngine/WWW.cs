@@ -20,7 +20,6 @@ namespace UnityEngine
         public WWW(string url) : this(url, (WWWForm)null) { }
         public WWW(string url, WWWForm form)
         {
-            this.url = url;
             HttpRequestMessage request;
             try
             {
@@ -45,7 +44,6 @@ namespace UnityEngine
             finally { m_Done = true; }
         }
 
-        public string url { get; }
         public bool isDone => m_Done;
         public float progress => m_Done ? 1f : 0f;
         public string error => m_Done ? m_Error : null;
@@ -61,7 +59,6 @@ namespace UnityEngine
         bool m_Binary;
 
         public Hashtable headers { get; } = new Hashtable();
-        public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
         public void AddField(string fieldName, string value, Encoding e)
         {
             m_Plain.Add(new KeyValuePair<string, string>(fieldName, value));

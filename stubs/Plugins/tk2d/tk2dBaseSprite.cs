@@ -4,10 +4,8 @@ using UnityEngine;
 
 public class tk2dBaseSprite : MonoBehaviour
 {
-	// Sprite names are numbered per collection in the order they are first asked for.
-	static readonly Dictionary<string, Dictionary<string, int>> sCollections = new Dictionary<string, Dictionary<string, int>>();
-
-	public string collection = "";
+	// Sprite names are numbered in the order they are first asked for.
+	static readonly Dictionary<string, int> sIds = new Dictionary<string, int>();
 
 	[SerializeField] Color mColor = Color.white;
 	[SerializeField] Vector3 mScale = Vector3.one;
@@ -39,17 +37,11 @@ public class tk2dBaseSprite : MonoBehaviour
 
 	public int GetSpriteIdByName(string name)
 	{
-		Dictionary<string, int> ids;
-		if (!sCollections.TryGetValue(collection ?? "", out ids))
-		{
-			ids = new Dictionary<string, int>();
-			sCollections[collection ?? ""] = ids;
-		}
 		int id;
-		if (!ids.TryGetValue(name ?? "", out id))
+		if (!sIds.TryGetValue(name ?? "", out id))
 		{
-			id = ids.Count;
-			ids[name ?? ""] = id;
+			id = sIds.Count;
+			sIds[name ?? ""] = id;
 		}
 		return id;
 	}

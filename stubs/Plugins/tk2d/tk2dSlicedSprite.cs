@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class tk2dSlicedSprite : tk2dBaseSprite
 {
-	Vector2 mDimensions = Vector2.one;
+	[SerializeField] Vector2 mDimensions = Vector2.one;
 
 	public Vector2 dimensions { get { return mDimensions; } set { mDimensions = value; Build(); } }
 
