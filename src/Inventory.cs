@@ -59,10 +59,8 @@ public class Inventory : GameFileBase
 		mSmartBombs.Clear();
 		mSmartBombs.Add(DefaultSmartBomb);
 		mCurrentSmartBomb = DefaultSmartBomb;
-		for(int i = 0; i < ConsumableNames.Length; i++)
-		{
-			mConsumables[i] = mTempConsumables[i] = 0;
-		}
+		System.Array.Clear(mConsumables, 0, mConsumables.Length);
+		ClearTempConsumables();
 		mHealthUpgrades = 0;
 		mKeys = 0;
 	}
@@ -198,6 +196,11 @@ public class Inventory : GameFileBase
 		return System.Array.IndexOf(ConsumableNames, name);
 	}
 	
+	private static bool IsConsumableID(int id)
+	{
+		return id >= 0 && id < ConsumableNames.Length;
+	}
+	
 	public int GetConsumableQuantity(string name)
 	{
 		return GetConsumableQuantity(name, true, false);
@@ -210,7 +213,7 @@ public class Inventory : GameFileBase
 	
 	private int GetConsumableQuantity(int id, bool stashOnly, bool tempOnly)
 	{
-		if(id < 0 || id >= ConsumableNames.Length)
+		if(!IsConsumableID(id))
 		{
 			return 0;
 		}
@@ -233,7 +236,7 @@ public class Inventory : GameFileBase
 	
 	public bool ConsumableContainsQuantity(int id, int quantity, bool stashOnly, bool tempOnly)
 	{
-		return id >= 0 && id < ConsumableNames.Length && GetConsumableQuantity(id, stashOnly, tempOnly) >= quantity;
+		return IsConsumableID(id) && GetConsumableQuantity(id, stashOnly, tempOnly) >= quantity;
 	}
 	
 	public void AddConsumableQuantity(string name, int quantity)
@@ -243,7 +246,7 @@ public class Inventory : GameFileBase
 	
 	public void AddConsumableQuantity(int id, int quantity, bool toTemp)
 	{
-		if(id < 0 || id >= ConsumableNames.Length)
+		if(!IsConsumableID(id))
 		{
 			return;
 		}
@@ -260,7 +263,7 @@ public class Inventory : GameFileBase
 	// what was picked up this round goes first
 	public void RemoveConsumableQuantity(int id, int quantity, bool stashOnly, bool tempOnly)
 	{
-		if(id < 0 || id >= ConsumableNames.Length)
+		if(!IsConsumableID(id))
 		{
 			return;
 		}
@@ -355,10 +358,7 @@ public class Inventory : GameFileBase
 	
 	private void ClearTempConsumables()
 	{
-		for(int i = 0; i < mTempConsumables.Length; i++)
-		{
-			mTempConsumables[i] = 0;
-		}
+		System.Array.Clear(mTempConsumables, 0, mTempConsumables.Length);
 	}
 	#endregion
 	
@@ -414,10 +414,7 @@ public class Inventory : GameFileBase
 		ReadList(file, mSmartBombs);
 		mCurrentSmartBomb = file.ReadString();
 		int consumables = file.ReadInt();
-		for(int i = 0; i < ConsumableNames.Length; i++)
-		{
-			mConsumables[i] = 0;
-		}
+		System.Array.Clear(mConsumables, 0, mConsumables.Length);
 		for(int i = 0; i < consumables; i++)
 		{
 			int id = GetConsumableID(file.ReadString());

@@ -1,25 +1,4 @@
-using UnityEngine;
-
-public class PurchaseIOS : PurchaseDelegate
+//StoreKit, answered through PurchaseIOSObserver
+public class PurchaseIOS : PurchaseRemoteDelegate
 {
-	private static PurchaseManager.PurchaseStatusRemote sCallback = null;
-	
-	//StoreKit is not in this build: the purchase fails
-	public override bool PurchaseProduct(string productID, PurchaseManager.PurchaseStatusRemote callback)
-	{
-		sCallback = callback;
-		Debug.Log("PurchaseIOS: billing not available, " + productID);
-		PostCallback(productID, PurchaseManager.PurchaseStatus.eFailed);
-		return false;
-	}
-	
-	public static void PostCallback(string productID, PurchaseManager.PurchaseStatus status)
-	{
-		PurchaseManager.PurchaseStatusRemote callback = sCallback;
-		sCallback = null;
-		if (callback != null)
-		{
-			callback(status, productID);
-		}
-	}
 }

@@ -1,7 +1,7 @@
 namespace MTools
 {
-	// Typed array with a fixed store of 'capacity' slots: the indexer reaches every slot,
-	// count() is the number of objects added.
+	// Typed array over a store of 'capacity' slots (doubled when addObject fills it): the indexer
+	// reaches every slot, count() is the number of objects added.
 	public class MArray<T>
 	{
 		private T[] mObjects;

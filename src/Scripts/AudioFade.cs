@@ -1,10 +1,8 @@
 using UnityEngine;
 
-/// <summary>
-/// Fades one AudioSource in, out, or out and back in on a new clip.  Lives on the source's
-/// GameObject only while fading (AudioManager.IsFadeActive looks for it), and runs on real time
-/// so it still fades while the game is paused.
-/// </summary>
+// Fades one AudioSource in, out, or out and back in on a new clip.  Lives on the source's
+// GameObject only while fading (AudioManager.IsFadeActive looks for it), and runs on real time
+// so it still fades while the game is paused.
 public class AudioFade : MonoBehaviour
 {
 	enum FadeState
@@ -36,13 +34,7 @@ public class AudioFade : MonoBehaviour
 
 	public static AudioFade CreateFadeOut(AudioSource source, float fadeTime)
 	{
-		if (source == null)
-			return null;
-
-		AudioFade fade = GetFade(source);
-		fade.mNextMusic = null;
-		fade.Begin(FadeState.FadeOut, fadeTime);
-		return fade;
+		return CreateFadeOutIn(source, null, fadeTime);
 	}
 
 	public static AudioFade CreateFadeIn(AudioSource source, float fadeTime)

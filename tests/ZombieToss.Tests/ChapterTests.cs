@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 
 public class ChapterTests : GameTest
@@ -6,8 +5,7 @@ public class ChapterTests : GameTest
 	[Fact]
 	public void TheShippedChaptersUnlockLevelByLevelAndTheSecondChapterAtSixKeys()
 	{
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
+		BootToMenu();
 		ChapterManager chapters = ChapterManager.Instance;
 		Assert.Equal((2, 4, 4), (chapters.GetNumberOfChapters(), chapters.GetLevelsInChapters(0), chapters.GetLevelsInChapters(1)));
 		Assert.Equal(("Chapter1Level1", "Chapter2Level4"), (chapters.LevelFile(0, 0), chapters.LevelFile(1, 3)));

@@ -33,6 +33,13 @@ public abstract class GameTest : IDisposable
 		HeadlessPlayer.SetPaths(Player.FindDataPath(), save);
 	}
 
+	// the start, and the frames it takes to reach the chapter menu
+	protected void BootToMenu()
+	{
+		Player.Boot(Player.FindDataPath(), save);
+		HeadlessPlayer.Frames(300);
+	}
+
 	public void Dispose()
 	{
 		Relaunch();

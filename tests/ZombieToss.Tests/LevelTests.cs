@@ -12,8 +12,7 @@ public class LevelTests : GameTest
 	// the chapter menu, chapter 1, level 1, then the load and the intro countdown
 	void PlayLevel1()
 	{
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
+		BootToMenu();
 		HeadlessPlayer.Tap(480, 300);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(192, 352);
@@ -60,8 +59,7 @@ public class LevelTests : GameTest
 		// GameEnded saves before the screen's first Start applies the rewards; leaving the game saves them
 		HeadlessPlayer.Quit();
 		Relaunch();
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
+		BootToMenu();
 		Assert.Equal((3, 50), (ChapterManager.Instance.KeysEarned(), User.MainUser().GetSoftCurrency()));
 		Assert.True(ChapterManager.Instance.GetLevelUnlocked(0, 1));
 		Assert.True(ChapterManager.Instance.BestScoreInLevel(0, 0) > 0);

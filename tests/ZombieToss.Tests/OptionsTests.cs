@@ -13,8 +13,7 @@ public class OptionsTests : GameTest
 	[Fact]
 	public void TheMusicToggleSilencesTheMusicAndTheSettingOutlivesARelaunch()
 	{
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
+		BootToMenu();
 		Tap(64, 48);	// options
 		Tap(608, 384);	// music
 		Tap(480, 128);	// close
@@ -23,8 +22,7 @@ public class OptionsTests : GameTest
 		Assert.Equal(GUIManager.OverlayStates.None, GUIManager.Instance.activeOverlay);
 
 		Relaunch();
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
+		BootToMenu();
 		Assert.False(AudioManager.IsMusicEnabled);
 		Assert.True(AudioManager.Instance.GetComponent<AudioSource>().mute);
 	}

@@ -1,4 +1,3 @@
-using UnityEngine;
 using Xunit;
 
 public class StartTests : GameTest
@@ -6,8 +5,7 @@ public class StartTests : GameTest
 	[Fact]
 	public void BootReachesTheChapterMenuWithTheChapters()
 	{
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
+		BootToMenu();
 
 		Assert.True(StateMachine.GameWasInited);
 		Assert.True(Game.Instance.menuLoaded);

@@ -5,12 +5,6 @@ using Xunit;
 
 public class StoreTests : GameTest
 {
-	static void BootToMenu(string save)
-	{
-		Player.Boot(Player.FindDataPath(), save);
-		HeadlessPlayer.Frames(300);
-	}
-
 	// the chapter menu's store button (bottom right)
 	static StoreGUI OpenStore()
 	{
@@ -41,7 +35,7 @@ public class StoreTests : GameTest
 	[Fact]
 	public void BuyingWithBillsTakesThePriceAndAddsTheItemAndTheBuyButtonNeedsTheBills()
 	{
-		BootToMenu(save);
+		BootToMenu();
 		StoreGUI store = OpenStore();
 		User.MainUser().AdjustSoftCurrency(1000);
 
@@ -60,7 +54,7 @@ public class StoreTests : GameTest
 	[Fact]
 	public void GoldTeethAreCreditedOnlyByTheStoresAnswer()
 	{
-		BootToMenu(save);
+		BootToMenu();
 		StoreGUI store = OpenStore();
 		HeadlessPlayer.SendMessage("Store", "iap_callback", "0");
 		Assert.Equal(8, User.MainUser().GetHardCurrency());
@@ -91,7 +85,7 @@ public class StoreTests : GameTest
 	[Fact]
 	public void TheRateMeDialogsAnswerGivesTwoGoldTeeth()
 	{
-		BootToMenu(save);
+		BootToMenu();
 		Player.Command("send RateMeListener OnRateMeSuccess ok");
 		Assert.Equal(10, User.MainUser().GetHardCurrency());
 		Player.Command("send RateMeListener OnRateMeCancel ok");
@@ -105,7 +99,7 @@ public class StoreTests : GameTest
 		File.WriteAllText(Path.Combine(save, "system", "products.json"), "{\"store_type\":\"google\",\"products\":[{\"key0\":\"30000000000001\"}]}");
 		PlayerPrefs.SetString("Purchase", "30000000000001:10");
 		PlayerPrefs.Save();
-		BootToMenu(save);
+		BootToMenu();
 		Assert.Equal(8, User.MainUser().GetHardCurrency());
 		Assert.Equal("", PlayerPrefs.GetString("Purchase"));
 

@@ -24,12 +24,13 @@ public static class ResourceUtils
 		return folder.Length == 0 ? root : root + "/" + folder;
 	}
 	
-	private static string FindFile (string file, string folder, string ext)
+	// searchShipped: also look under the shipped data
+	private static string FindFile (string file, string folder, string ext, bool searchShipped)
 	{
 		try {
 			string name = ext == null ? file : file + "." + ext;
 			string[] roots = { WriteRoot(), DataRoot() };
-			for (int i = 0; i < roots.Length; i++) {
+			for (int i = 0; i < (searchShipped ? roots.Length : 1); i++) {
 				string path = InRoot(roots[i], folder) + "/" + name;
 				if (File.Exists(path)) {
 					return path;
@@ -54,7 +55,7 @@ public static class ResourceUtils
 	
 	public static MBinaryReader GetVersionedFileStream (string file, string folder, string ext)
 	{
-		string path = FindFile(file, folder, ext);
+		string path = FindFile(file, folder, ext, true);
 		if (path == null) {
 			return null;
 		}
@@ -64,7 +65,7 @@ public static class ResourceUtils
 	
 	public static byte[] GetVersionedFileBytes (string file, string folder, string ext)
 	{
-		string path = FindFile(file, folder, ext);
+		string path = FindFile(file, folder, ext, true);
 		if (path == null) {
 			return null;
 		}
@@ -142,22 +143,9 @@ public static class ResourceUtils
 		return path.TrimStart('/');
 	}
 	
-	// the full path of an existing file; searchShipped also looks in the shipped data
+	// the full path of an existing file
 	public static string GetFilePath (string path, string ext, bool searchShipped)
 	{
-		if (path == null) {
-			return null;
-		}
-		string name = ext == null ? path : path + "." + ext;
-		try {
-			string p = WriteRoot() + "/" + name.TrimStart('/');
-			if (File.Exists(p)) {
-				return p;
-			}
-			p = DataRoot() + "/" + name.TrimStart('/');
-			return searchShipped && File.Exists(p) ? p : null;
-		} catch (Exception) {
-			return null;
-		}
+		return path == null ? null : FindFile(path.TrimStart('/'), null, ext, searchShipped);
 	}
 }

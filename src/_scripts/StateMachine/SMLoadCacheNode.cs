@@ -51,15 +51,10 @@ public class SMLoadCacheNode
 		mStep = (mLoadOnce && mHasLoaded) ? 4 : 0;
 	}
 	
-	public bool IsDone()
-	{
-		return mStep >= 4;
-	}
-	
 	// Progress of this node alone, 0..1
 	public float Progress()
 	{
-		if(IsDone())
+		if(mStep >= 4)
 			return 1.0f;
 		
 		if(mStep == 3 && mProgress != null)

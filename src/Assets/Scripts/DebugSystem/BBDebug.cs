@@ -35,7 +35,7 @@ public class BBDebug : MonoBehaviour {
 		mShowBugButton = false;
 	}
 	
-	public void OpenDebugWindow(BBDebugBaseWindow window) {
+	void OpenDebugWindow(BBDebugBaseWindow window) {
 		if (window == null || mOpenWindow == window) return;
 		CloseDebugWindow();
 		mOpenWindow = window;
