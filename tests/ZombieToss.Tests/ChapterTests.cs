@@ -1,3 +1,4 @@
+using UnityEngine;
 using Xunit;
 
 public class ChapterTests : GameTest
@@ -28,6 +29,23 @@ public class ChapterTests : GameTest
 		Assert.Equal(6, chapters.KeysEarned());
 		Assert.True(chapters.GetLevelUnlocked(0, 2));
 		Assert.True(chapters.GetChapterUnlocked(1));
+	}
+
+	[Fact]
+	public void ASwipeOnTheChapterMenuMovesToTheSecondChapterWhoseLockedButtonAsksForKeys()
+	{
+		BootToMenu();
+		ChapterSelectScreen screen = (ChapterSelectScreen)Object.FindObjectOfType(typeof(ChapterSelectScreen));
+		// a short flick leftwards: the drag alone would stay on chapter 1, the swipe moves on
+		HeadlessPlayer.Swipe(540, 300, 420, 300, 3);
+		Assert.Equal(1, screen.selectedChapter);
+		HeadlessPlayer.Frames(60);
+
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		Assert.True(TutorialDisplay.Instance.isTutorialOpen);
+		Assert.Contains("还需要6个", TutorialDisplay.Instance.tutorialTextMesh.text);
+		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
 	}
 
 	// a level played and won, recorded as GameOverSuccess.ApplyRewards does

@@ -10,9 +10,12 @@ public class LevelTests : GameTest
 	static GUIManager Gui { get { return GUIManager.Instance; } }
 
 	// the chapter menu, chapter 1, level 1, then the load and the intro countdown
-	void PlayLevel1()
+	void PlayLevel1(int? seed = null)
 	{
 		BootToMenu();
+		// StateMachine seeds Random with the launch time, here always 0: another seed stands for a launch at another time
+		if (seed != null)
+			UnityEngine.Random.seed = seed.Value;
 		HeadlessPlayer.Tap(480, 300);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(192, 352);
@@ -157,5 +160,40 @@ public class LevelTests : GameTest
 		Assert.True(Until(() => !gauge.IsInSlowMo, 600));
 		Assert.True(Game.CurrentScore > score);
 		Assert.All(inView, t => Assert.True(t.IsDead()));
+	}
+
+	[Fact]
+	public void TheHealthPackButtonGivesBackAHealthPointOnlyWhenOneIsOwned()
+	{
+		PlayLevel1();
+		int health = Game.CurrentHealth;
+		Assert.True(Until(() => Game.CurrentHealth < health, 900));
+
+		// the HUD's consumable column, bottom left: none owned, no button
+		health = Game.CurrentHealth;
+		HeadlessPlayer.Tap(48, 205);
+		Assert.Equal(health, Game.CurrentHealth);
+
+		Inventory.Instance.AddConsumableQuantity(Inventory.HealthPack, 1);	// as the store's buy adds it; the button shows at the next frame
+		HeadlessPlayer.Step();
+		HeadlessPlayer.Tap(48, 205);
+		Assert.Equal((health + 1, 0), (Game.CurrentHealth, Inventory.Instance.GetConsumableQuantity(Inventory.HealthPack)));
+	}
+
+	[Fact]
+	public void ARoundHoldingACurrencyDropCreditsItsAmountWhenItIsCut()
+	{
+		PlayLevel1(12);	// a launch whose first round holds a drop (Economy.StartRound: half the rounds do)
+		List<CurrencyDrop> drops = GameFactory.Instance.activeCurrencyDrops;
+		Assert.True(SwipeUntil(() => drops.Count > 0, 150));
+		CurrencyDrop drop = drops[0];
+		Assert.Equal((1, false, 0), (drop.currencyAmount, drop.isHardCurrency, User.MainUser().GetSoftCurrency()));
+
+		// once it has dropped in, a stroke through it
+		HeadlessPlayer.Frames(20);
+		Vector3 at = Camera.main.WorldToScreenPoint(drop.transform.position);
+		HeadlessPlayer.Swipe(at.x - 100, at.y, at.x + 100, at.y, 6);
+		Assert.Empty(drops);
+		Assert.Equal(1, User.MainUser().GetSoftCurrency());
 	}
 }

@@ -52,6 +52,29 @@ public class StoreTests : GameTest
 	}
 
 	[Fact]
+	public void TheEquipButtonMakesAnOwnedWeaponThePrimaryAndItIsKeptAfterARelaunch()
+	{
+		BootToMenu();
+		// the machete bought as BuyWeapon does it, owned and equipped, and saved; a weapon bought with bills leaves the list
+		Inventory.Instance.AddOwnedWeapon("Machete");
+		Inventory.Instance.SetEquipedWeapon("Machete", 0);
+		User.MainUser().SaveUserData();
+		StoreGUI store = OpenStore();
+
+		Pick(480, 513);	// Melee, the butcher knife
+		Assert.True(store.storeItemOverlay.equipButton.gameObject.active);
+		Assert.Equal((false, false), Buttons(store));
+		HeadlessPlayer.Tap(368, 176);
+		Assert.Equal("ButcherKnife", Inventory.Instance.GetEquipedWeapons()[0]);
+		Assert.False(store.storeItemOverlay.gameObject.active);
+
+		HeadlessPlayer.Quit();
+		Relaunch();
+		BootToMenu();
+		Assert.Equal(new[] { "ButcherKnife", "Chainsaw" }, Inventory.Instance.GetEquipedWeapons());
+	}
+
+	[Fact]
 	public void GoldTeethAreCreditedOnlyByTheStoresAnswer()
 	{
 		BootToMenu();
