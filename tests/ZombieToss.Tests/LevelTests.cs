@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Chapter 1 level 1 played from the start, as the player's commands drive it: taps, swipes and keys on the 960x640 screen.
+// Chapter 1 levels played from the start, as the player's commands drive it: taps, swipes and keys on the 960x640 screen.
 public class LevelTests : GameTest
 {
 	static Game Game { get { return Game.Instance; } }
@@ -21,6 +21,27 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Tap(192, 352);
 		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
 		Assert.True(Game.GameStarted);
+	}
+
+	// level n of chapter 1 (from 0), relaunched on a save where the ones before it were won (recorded as GameOverSuccess.ApplyRewards
+	// does, one key each, saved on leaving the game)
+	void PlayChapter1Level(int level)
+	{
+		BootToMenu();
+		for (int i = 0; i < level; i++)
+		{
+			ChapterManager.Instance.PlayLevel(0, i);
+			ChapterManager.Instance.GiveKeysEarnedInLevel(1, false);
+			ChapterManager.Instance.GiveLevelCompleted();
+		}
+		HeadlessPlayer.Quit();
+		Relaunch();
+		BootToMenu();
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(192 * (level + 1), 352);
+		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.Equal(level, ChapterManager.Instance.GetCurrentLevelID());
 	}
 
 	// frames until done, at most max
@@ -195,5 +216,61 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Swipe(at.x - 100, at.y, at.x + 100, at.y, 6);
 		Assert.Empty(drops);
 		Assert.Equal(1, User.MainUser().GetSoftCurrency());
+	}
+
+	[Fact]
+	public void TheBossShowdownStartsAtItsFirstHitEndsWithItsPointsWhenKilledAndATimeoutCostsAHealthPoint()
+	{
+		PlayChapter1Level(1);	// 1-2: the boss comes alone at the end of the last wave
+		BossManager showdown = Game.gameMode.bossManager;
+		Assert.True(SwipeUntil(() => showdown.IsInBossMode, 150));
+		Target boss = GameFactory.Instance.activeTargets.Find(t => t.isBoss);
+		Assert.Equal(Target.TargetStates.eBossHit, boss.targetState);
+		// the camera closes in on it and time all but stops; each stroke then hits it
+		Assert.True(Until(() => Camera.main.orthographicSize < 0.31f && GameTime.timeScale < 0.013f, 30));
+		int score = Game.CurrentScore, health = Game.CurrentHealth;
+		float hitPoints = boss.HitPoints;
+		HeadlessPlayer.Swipe(40, 300, 920, 340, 6);
+		Assert.Equal(hitPoints - 1, boss.HitPoints);
+		Assert.True(SwipeUntil(boss.IsDead, 2));
+		Assert.True(Game.CurrentScore >= score + boss.MinScorePoints);
+		Assert.True(Until(() => !showdown.IsInBossMode, 90));
+		Assert.Equal((1f, 5f, health), (GameTime.timeScale, Camera.main.orthographicSize, Game.CurrentHealth));
+
+		// replayed, the boss hit once and then left alone outlasts the showdown: one health point, and nothing more when it falls away
+		Assert.True(Until(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverSuccess, 300));
+		HeadlessPlayer.Tap(480, 128);
+		Assert.True(Until(() => !Game.InIntroCountdown, 300));
+		Assert.True(SwipeUntil(() => showdown.IsInBossMode, 150));
+		health = Game.CurrentHealth;
+		Assert.True(Until(() => !showdown.IsInBossMode, 300));
+		Assert.Equal(health - 1, Game.CurrentHealth);
+		Assert.True(Until(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverSuccess, 300));
+		Assert.Equal(health - 1, Game.CurrentHealth);
+	}
+
+	[Fact]
+	public void SecondaryAmmoRunsTheLevelsBonusWavesWithTheChainsawThenTheMainWavesGoOnWithTheKnife()
+	{
+		PlayChapter1Level(2);	// 1-3, whose SecondaryFile is Chapter1Level3Bonus
+		Inventory.Instance.AddConsumableQuantity(Inventory.SecondaryAmmo, 1);	// as the store's buy adds it
+		HeadlessPlayer.Step();
+		List<Target> targets = GameFactory.Instance.activeTargets;
+		int mainTargets = targets.Count;
+		HeadlessPlayer.Tap(48, 205);
+		Assert.Equal(("Chainsaw", 0), (Armory.Instance.GetCurrentWeapon().name, Inventory.Instance.GetConsumableQuantity(Inventory.SecondaryAmmo)));
+		HeadlessPlayer.Step();
+		Assert.True(Game.SecondaryWeaponWavesUpdating && Game.gameMode.IsLastWave);
+		// a bonus wave's targets beside the main wave's, which cost no health when missed
+		Assert.True(targets.Count > mainTargets && targets.TrueForAll(t => t.dontDoDamageOnMiss));
+		int remaining = Game.RemainingWaves, health = Game.CurrentHealth;
+
+		// the chainsaw cuts the bonus waves for meat while the main waves wait; nothing costs health
+		Assert.True(SwipeUntil(() => Game.CurrentScore > 0, 20));
+		Assert.True(Until(() => Armory.Instance.GetCurrentWeapon().name == "ButcherKnife", 400));
+		Assert.Equal((remaining, health), (Game.RemainingWaves, Game.CurrentHealth));
+		HeadlessPlayer.Step();
+		Assert.False(Game.SecondaryWeaponWavesUpdating || Game.gameMode.IsLastWave);
+		Assert.True(Until(() => Game.RemainingWaves < remaining, 600));
 	}
 }
