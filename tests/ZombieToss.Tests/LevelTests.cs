@@ -273,4 +273,43 @@ public class LevelTests : GameTest
 		Assert.False(Game.SecondaryWeaponWavesUpdating || Game.gameMode.IsLastWave);
 		Assert.True(Until(() => Game.RemainingWaves < remaining, 600));
 	}
+
+	[Fact]
+	public void AShotgunAndMolotovCocktailsBoughtInTheStoreAreLoadedForLevel1TheCocktailsKillWhatIsInViewAndTheShotgunCuts()
+	{
+		BootToMenu();
+		// the keys and bills the two need, as won levels would give them
+		User.MainUser().GiveUserKeys(5);
+		User.MainUser().AdjustSoftCurrency(8500);
+		StoreTests.OpenStore();
+		StoreTests.Pick(400, 387);	// Heavy weapons, the shotgun: 5 keys, 6000 bills
+		HeadlessPlayer.Tap(368, 176);
+		StoreTests.Pick(320, 387);	// Super attacks, the Molotov cocktails: 3 keys, 2500 bills
+		HeadlessPlayer.Tap(368, 176);
+		Assert.Equal((0, 2, "MolotovCocktail"), (User.MainUser().GetSoftCurrency(), Inventory.Instance.GetConsumableQuantity(Inventory.SecondaryAmmo), Inventory.Instance.GetCurrentSmartBomb()));
+		HeadlessPlayer.Tap(64, 48);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(192, 352);
+		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Weapon shotgun = Armory.Instance.GetSecondaryWeapon();
+		Assert.Equal(("Shotgun", typeof(RangedWeapon)), (shotgun.name, shotgun.GetType()));
+
+		// the full gauge throws a cocktail at each zombie in view, which burns
+		ForceGauge gauge = Game.cutManager.forceGauge;
+		Assert.True(SwipeUntil(() => gauge.IsCurrentRewardMaxed(), 150));
+		List<Target> inView = null;
+		Assert.True(Until(() => (inView = GameFactory.Instance.activeTargets.FindAll(t => !t.IsDead() && t.targetModel.isInFrustrum())).Count > 0, 300));
+		HeadlessPlayer.SendMessage("UI Camera(Clone)", "ActivateBomb", null);
+		Assert.True(gauge.IsInSlowMo);
+		Assert.True(Until(() => inView.TrueForAll(t => t.IsDead()), 60));
+		Assert.True(Until(() => !gauge.IsInSlowMo, 60));
+
+		// the HUD's ammo button hands over to the shotgun, which cuts
+		HeadlessPlayer.Tap(48, 205);
+		Assert.Same(shotgun, Armory.Instance.GetCurrentWeapon());
+		int score = Game.CurrentScore;
+		Assert.True(SwipeUntil(() => Game.CurrentScore > score, 20));
+	}
 }

@@ -6,7 +6,7 @@ using Xunit;
 public class StoreTests : GameTest
 {
 	// the chapter menu's store button (bottom right)
-	static StoreGUI OpenStore()
+	internal static StoreGUI OpenStore()
 	{
 		HeadlessPlayer.Tap(896, 48);
 		HeadlessPlayer.Frames(30);
@@ -14,7 +14,7 @@ public class StoreTests : GameTest
 	}
 
 	// a category tab (left column), then a row of the list
-	static void Pick(float categoryY, float rowY)
+	internal static void Pick(float categoryY, float rowY)
 	{
 		HeadlessPlayer.Tap(112, categoryY);
 		HeadlessPlayer.Frames(10);
