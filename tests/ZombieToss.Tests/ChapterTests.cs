@@ -8,7 +8,7 @@ public class ChapterTests : GameTest
 	{
 		BootToMenu();
 		ChapterManager chapters = ChapterManager.Instance;
-		Assert.Equal((2, 4, 4), (chapters.GetNumberOfChapters(), chapters.GetLevelsInChapters(0), chapters.GetLevelsInChapters(1)));
+		Assert.Equal((3, 4, 4, 1), (chapters.GetNumberOfChapters(), chapters.GetLevelsInChapters(0), chapters.GetLevelsInChapters(1), chapters.GetLevelsInChapters(2)));
 		Assert.Equal(("Chapter1Level1", "Chapter2Level4"), (chapters.LevelFile(0, 0), chapters.LevelFile(1, 3)));
 		Assert.Equal(6, chapters.GetChapterKeysRequired(1));
 

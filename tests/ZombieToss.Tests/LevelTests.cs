@@ -45,7 +45,7 @@ public class LevelTests : GameTest
 	}
 
 	// frames until done, at most max
-	static bool Until(Func<bool> done, int max)
+	internal static bool Until(Func<bool> done, int max)
 	{
 		for (int i = 0; i < max && !done(); i++)
 			HeadlessPlayer.Step();
@@ -53,7 +53,7 @@ public class LevelTests : GameTest
 	}
 
 	// blade strokes across the screen, right then left, until done
-	static bool SwipeUntil(Func<bool> done, int max)
+	internal static bool SwipeUntil(Func<bool> done, int max)
 	{
 		for (int i = 0; i < max && !done(); i++)
 		{
@@ -65,7 +65,7 @@ public class LevelTests : GameTest
 		return done();
 	}
 
-	static bool InMenu()
+	internal static bool InMenu()
 	{
 		return !StateMachine.MainInstance().isInGameState() && Gui.menuState == GUIManager.MenuStates.ChapterSelect && Gui.menuLoaded;
 	}

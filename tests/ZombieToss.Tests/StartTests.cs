@@ -11,7 +11,7 @@ public class StartTests : GameTest
 		Assert.True(Game.Instance.menuLoaded);
 		Assert.False(LoadingScreen.IsLoadingScreenUp());
 		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
-		Assert.Equal(2, ChapterManager.Instance.GetNumberOfChapters());
+		Assert.Equal(3, ChapterManager.Instance.GetNumberOfChapters());
 		Assert.Equal("墓地惊魂", ChapterManager.Instance.GetChapterName(0));
 		Assert.Equal("menu_music", AudioManager.Instance.musicSource.clip.name);
 	}
