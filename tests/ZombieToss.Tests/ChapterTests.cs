@@ -48,6 +48,25 @@ public class ChapterTests : GameTest
 		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
 	}
 
+	[Fact]
+	public void TheBackKeyOnTheChapterMenuAsksBeforeQuittingTheGame()
+	{
+		BootToMenu();
+		HeadlessPlayer.Key(KeyCode.Escape);
+		HeadlessPlayer.Frames(5);
+		Assert.True(GUIManager.Instance.IsConfirmationWindowOpen());
+		HeadlessPlayer.Tap(608, 224);	// No
+		HeadlessPlayer.Frames(5);
+		Assert.False(GUIManager.Instance.IsConfirmationWindowOpen() || HeadlessPlayer.HasQuit);
+
+		// asked again, the back key answers yes
+		HeadlessPlayer.Key(KeyCode.Escape);
+		HeadlessPlayer.Frames(5);
+		HeadlessPlayer.Key(KeyCode.Escape);
+		HeadlessPlayer.Frames(5);
+		Assert.True(HeadlessPlayer.HasQuit);
+	}
+
 	// a level played and won, recorded as GameOverSuccess.ApplyRewards does
 	static void Win(ChapterManager chapters, int chapter, int level, int keys)
 	{

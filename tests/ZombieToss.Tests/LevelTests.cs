@@ -79,6 +79,20 @@ public class LevelTests : GameTest
 		Assert.Equal(0, Game.RemainingWaves);
 		Assert.Equal((3, 50), (ChapterManager.Instance.KeysEarned(), User.MainUser().GetSoftCurrency()));
 		Assert.True(ChapterManager.Instance.GetLevelUnlocked(0, 1));
+		// the kills of each kind of target are added up in the settings
+		Assert.NotEmpty(Game.cutManager.numTargetsKilledForType);
+		foreach (System.Collections.DictionaryEntry kills in Game.cutManager.numTargetsKilledForType)
+			Assert.Equal(kills.Value, PlayerPrefs.GetInt(kills.Key + "TargetKills"));
+
+		// the won screen's store, whose Back goes on to the next level
+		HeadlessPlayer.Frames(60);
+		HeadlessPlayer.Tap(864, 80);
+		Assert.True(Until(() => Gui.menuLoaded && !StateMachine.MainInstance().isInGameState(), 300));
+		Assert.Equal(GUIManager.MenuStates.Store, Gui.menuState);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(64, 48);
+		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.Equal((1, 0), (ChapterManager.Instance.GetCurrentLevelID(), Game.CurrentScore));
 
 		// GameEnded saves before the screen's first Start applies the rewards; leaving the game saves them
 		HeadlessPlayer.Quit();

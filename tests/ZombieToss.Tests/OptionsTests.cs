@@ -26,4 +26,22 @@ public class OptionsTests : GameTest
 		Assert.False(AudioManager.IsMusicEnabled);
 		Assert.True(AudioManager.Instance.GetComponent<AudioSource>().mute);
 	}
+
+	[Fact]
+	public void TheCreditsScrollByThemselvesAndTheBackKeyReturnsToTheChapterMenu()
+	{
+		BootToMenu();
+		Tap(64, 48);	// options
+		Tap(480, 256);	// credits
+		Assert.Equal(GUIManager.MenuStates.Credits, GUIManager.Instance.menuState);
+		CreditsScreen credits = (CreditsScreen)Object.FindObjectOfType(typeof(CreditsScreen));
+		Assert.Contains("LEAD PROGRAMMER", credits.creditsText.text);
+		float y = credits.creditsText.transform.position.y;
+		HeadlessPlayer.Frames(60);
+		Assert.True(credits.creditsText.transform.position.y > y);
+
+		HeadlessPlayer.Key(KeyCode.Escape);
+		HeadlessPlayer.Frames(5);
+		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
+	}
 }
