@@ -68,7 +68,7 @@ public class ChapterTests : GameTest
 	}
 
 	// a level played and won, recorded as GameOverSuccess.ApplyRewards does
-	static void Win(ChapterManager chapters, int chapter, int level, int keys)
+	internal static void Win(ChapterManager chapters, int chapter, int level, int keys)
 	{
 		Assert.True(chapters.PlayLevel(chapter, level));
 		chapters.GiveKeysEarnedInLevel(keys, false);

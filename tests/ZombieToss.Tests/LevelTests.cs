@@ -19,7 +19,7 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Tap(480, 300);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(192, 352);
-		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(Until(InLevel, 600));
 		Assert.True(Game.GameStarted);
 	}
 
@@ -30,9 +30,7 @@ public class LevelTests : GameTest
 		BootToMenu();
 		for (int i = 0; i < level; i++)
 		{
-			ChapterManager.Instance.PlayLevel(0, i);
-			ChapterManager.Instance.GiveKeysEarnedInLevel(1, false);
-			ChapterManager.Instance.GiveLevelCompleted();
+			ChapterTests.Win(ChapterManager.Instance, 0, i, 1);
 		}
 		HeadlessPlayer.Quit();
 		Relaunch();
@@ -40,7 +38,7 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Tap(480, 300);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(192 * (level + 1), 352);
-		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(Until(InLevel, 600));
 		Assert.Equal(level, ChapterManager.Instance.GetCurrentLevelID());
 	}
 
@@ -63,6 +61,12 @@ public class LevelTests : GameTest
 			HeadlessPlayer.Frames(3);
 		}
 		return done();
+	}
+
+	// the level loaded and its intro countdown over
+	internal static bool InLevel()
+	{
+		return Game.isInitialized && !Game.InIntroCountdown;
 	}
 
 	internal static bool InMenu()
@@ -91,7 +95,7 @@ public class LevelTests : GameTest
 		Assert.Equal(GUIManager.MenuStates.Store, Gui.menuState);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(64, 48);
-		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(Until(InLevel, 600));
 		Assert.Equal((1, 0), (ChapterManager.Instance.GetCurrentLevelID(), Game.CurrentScore));
 
 		// GameEnded saves before the screen's first Start applies the rewards; leaving the game saves them
@@ -306,7 +310,7 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Tap(480, 300);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(192, 352);
-		Assert.True(Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(Until(InLevel, 600));
 		Weapon shotgun = Armory.Instance.GetSecondaryWeapon();
 		Assert.Equal(("Shotgun", typeof(RangedWeapon)), (shotgun.name, shotgun.GetType()));
 

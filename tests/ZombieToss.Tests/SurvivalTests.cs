@@ -13,9 +13,7 @@ public class SurvivalTests : GameTest
 		// 1-1 won with its three keys, recorded as GameOverSuccess.ApplyRewards does and saved on leaving the game
 		BootToMenu();
 		Assert.False(ChapterManager.Instance.GetChapterUnlocked(2));
-		ChapterManager.Instance.PlayLevel(0, 0);
-		ChapterManager.Instance.GiveKeysEarnedInLevel(3, false);
-		ChapterManager.Instance.GiveLevelCompleted();
+		ChapterTests.Win(ChapterManager.Instance, 0, 0, 3);
 		HeadlessPlayer.Quit();
 		Relaunch();
 		BootToMenu();
@@ -28,7 +26,7 @@ public class SurvivalTests : GameTest
 		Assert.False(TutorialDisplay.Instance.isTutorialOpen);
 		HeadlessPlayer.Tap(480, 300);
 		Assert.Equal((GUIManager.MenuStates.InGame, 2), (Gui.menuState, ChapterManager.Instance.GetCurrentChapterID()));
-		Assert.True(LevelTests.Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(LevelTests.Until(LevelTests.InLevel, 600));
 
 		// past the last wave sequence the waves start again from the looped one
 		GameMode mode = Game.gameMode;
@@ -56,7 +54,7 @@ public class SurvivalTests : GameTest
 		HeadlessPlayer.Swipe(540, 300, 420, 300, 3);
 		HeadlessPlayer.Frames(60);
 		HeadlessPlayer.Tap(480, 300);
-		Assert.True(LevelTests.Until(() => Game.isInitialized && !Game.InIntroCountdown, 600));
+		Assert.True(LevelTests.Until(LevelTests.InLevel, 600));
 		Assert.Equal("BEST: " + score, ((InGameHUD)Object.FindObjectOfType(typeof(InGameHUD))).bestScoreText.text);
 	}
 }
