@@ -194,9 +194,23 @@ public class SessionTracker
 		int count = files.Length;
 		for(int i = 0; i < count; i++) {
 			string fileExt = Path.GetExtension(files[i]);
-			if(fileExt != "ses") {
+			if(fileExt != ".ses") {
 				continue;
 			}
+			
+			MBinaryReader reader = new MBinaryReader(files[i]);
+			if(!reader.IsOpen()) { continue; }
+			byte[] dataArray = System.Text.Encoding.UTF8.GetBytes(reader.ReadString());
+			reader.Close();
+			
+			string savedFile = files[i];
+			string fileName = (fileDel != null) ? fileDel() : Path.GetFileNameWithoutExtension(savedFile) + ".csv";
+			GameObject go = new GameObject("Session Uploader");
+			SessionUploader su = go.AddComponent<SessionUploader>();
+			su.UploadData(delegate(bool success, SessionUploader uploader) {
+				if(success) { File.Delete(savedFile); }
+				UploadComplete(success, uploader);
+			}, dataArray, kUploadPath, fileName);
 		}
 	}
 
@@ -233,6 +247,16 @@ public class SessionTracker
 
 	private void ClearSessionData(bool clearGameSession)
 	{
+		int sessionCount = mGameSessions.count();
+		for(int i = 1; i < sessionCount; i++)
+		{
+			Session session = (Session)mGameSessions.objectAtIndex(i);
+			if(session.EndTime != 0) {
+				session.sessionEvents = null;
+			} else if(clearGameSession) {
+				session.sessionEvents.clear();
+			}
+		}
 	}
 
 	private string GenerateSessionString()

@@ -159,6 +159,7 @@ public static class SMRegisterCacheInit {
 		Analytics.IsDisabled = true;
 		
 		ChapterManager.unlockAllLevels = ApplicationSettings.Instance.BoolWithKey("UnlockAllLevels");
+		ZombieCSVParser.IsSessionEnabled = ApplicationSettings.Instance.BoolWithKey(Common.SessionsEnabled);
 		
 	    Chartboost.StartChartboost(null, null);
 	}

@@ -507,7 +507,7 @@ public static class ZombieCSVParser
 			}
 		}
 
-		for (int comboCount = minComboCount; comboCount < maxComboCount; ++comboCount)
+		for (int comboCount = minComboCount; comboCount <= maxComboCount; ++comboCount)
 		{
 			fileOutStr += "\nCombo " + comboCount + ",";
 			for (int c = 0; c < chapterCount; ++c)
