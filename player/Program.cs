@@ -83,6 +83,8 @@ public static class Player
 				case "swipe": HeadlessPlayer.Swipe(F(a[1]), F(a[2]), F(a[3]), F(a[4]), a.Count > 5 ? int.Parse(a[5]) : 5); break;
 				case "key": HeadlessPlayer.Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1], true)); break;
 				case "send": HeadlessPlayer.SendMessage(a[1], a[2], a.Count > 3 ? a[3] : null); break;
+				case "suspend": HeadlessPlayer.Pause(true); break;
+				case "resume": HeadlessPlayer.Pause(false); break;
 				case "quit": HeadlessPlayer.Quit(); break;
 				default: Console.WriteLine("unknown command: " + line); break;
 			}

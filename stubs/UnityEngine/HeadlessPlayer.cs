@@ -94,6 +94,12 @@ namespace UnityEngine
             else go.SendMessage(method, arg);
         }
 
+        // The app sent to the background (true) and brought back (false): every running behaviour gets OnApplicationPause.
+        public static void Pause(bool paused)
+        {
+            foreach (var b in MonoBehaviour.LiveSnapshot()) if (b.Runs) Messages.Invoke(b, "OnApplicationPause", paused, true);
+        }
+
         // Set once the application has quit (by the game's Application.Quit or the player's own quit).
         public static bool HasQuit { get; private set; }
 
