@@ -10,7 +10,7 @@ public static class Player
 	{
 		string save = Option(args, "--save") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".zombietoss");
 		HeadlessPlayer.ServerHost = Option(args, "--server") ?? HeadlessPlayer.ServerHost;
-		Boot(FindDataPath(), save);
+		Boot(FindDataPath(), save, Array.IndexOf(args, "--tutorial") >= 0);
 		string line;
 		while (!HeadlessPlayer.HasQuit && (line = Console.ReadLine()) != null)
 			Command(line);
@@ -35,10 +35,15 @@ public static class Player
 	}
 
 	// The root objects of the "Game" scene that the code reaches by Instance, tag or FindObjectOfType.
-	public static void Boot(string dataPath, string persistentDataPath)
+	public static void Boot(string dataPath, string persistentDataPath, bool tutorial = false)
 	{
 		Directory.CreateDirectory(persistentDataPath);
 		HeadlessPlayer.SetPaths(dataPath, persistentDataPath);
+		// UIPreferences with its inspector fields set before its Awake copies them into the statics the boot steps read
+		GameObject preferences = new GameObject("UIPreferences");
+		preferences.active = false;
+		preferences.AddComponent<UIPreferences>().DisableTutorial = !tutorial;
+		preferences.active = true;
 		GameObject main = new GameObject("Main Camera");
 		main.tag = "MainCamera";
 		main.transform.position = new Vector3(0f, 0f, -10f);
