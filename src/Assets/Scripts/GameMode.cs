@@ -399,7 +399,7 @@ public class GameMode
 		for(int i = 0; i < num; i++)
 		{
 			aTarget = allTargets[i];
-			if(aTarget == null || aTarget.Rigidbody_Ref == null || aTarget.targetState == Target.TargetStates.eDead)
+			if(aTarget == null || aTarget.Rigidbody_Ref == null || (inPaused && aTarget.targetState == Target.TargetStates.eDead))
 				continue;
 			
 			if(inPaused)
