@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Physics: gravity, layer matrix, raycasts against box colliders, and the fixed step (bodies, triggers).
+// Stand-in for UnityEngine's Physics: gravity, layer matrix, raycasts against box colliders, and the fixed step (bodies, joints, triggers).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -42,12 +42,13 @@ namespace UnityEngine
         {
             Collider.sAll.Clear();
             Rigidbody.sAll.Clear();
+            Joint.sAll.Clear();
             sContacts.Clear();
             System.Array.Clear(sIgnore, 0, 32);
             gravity = new Vector3(0, -9.81f, 0);
         }
 
-        // One fixed step: move bodies, then report triggers that started or stopped overlapping.
+        // One fixed step: move bodies, hold jointed ones to what they are joined to, then report triggers that started or stopped overlapping.
         internal static void Simulate(float dt)
         {
             Rigidbody.sAll.RemoveAll(b => b == null);
@@ -65,6 +66,7 @@ namespace UnityEngine
             // Parents first, so a body's own pose is not carried off by a moving parent body.
             moves.Sort((a, b) => a.depth.CompareTo(b.depth));
             foreach (var m in moves) { m.rb.transform.position = m.p; m.rb.transform.rotation = m.r; }
+            Joint.SolveAll();
             UpdateTriggers();
         }
 
