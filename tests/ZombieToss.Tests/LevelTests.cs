@@ -24,13 +24,13 @@ public class LevelTests : GameTest
 	}
 
 	// level n of chapter 1 (from 0), relaunched on a save where the ones before it were won (recorded as GameOverSuccess.ApplyRewards
-	// does, one key each, saved on leaving the game)
+	// does, with too little meat for a key, so no chapter unlocks and the menu stays on chapter 1; saved on leaving the game)
 	void PlayChapter1Level(int level)
 	{
 		BootToMenu();
 		for (int i = 0; i < level; i++)
 		{
-			ChapterTests.Win(ChapterManager.Instance, 0, i, 1);
+			ChapterTests.Win(ChapterManager.Instance, 0, i, 0);
 		}
 		HeadlessPlayer.Quit();
 		Relaunch();
@@ -290,6 +290,65 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Step();
 		Assert.False(Game.SecondaryWeaponWavesUpdating || Game.gameMode.IsLastWave);
 		Assert.True(Until(() => Game.RemainingWaves < remaining, 600));
+	}
+
+	[Fact]
+	public void ABalloonCarriesItsZombieUpACutKillsItAndTheBalloonFloatsOnWhileABurstBalloonDropsItsZombie()
+	{
+		PlayChapter1Level(3);	// 1-4 opens with a zombie hanging from a balloon
+		Target zombie = GameFactory.Instance.activeTargets.Find(t => t.balloon != null);
+		Transform balloon = zombie.balloon.transform;
+		// launched, the balloon rises at its steady speed, the zombie hanging below it
+		Assert.True(Until(() => zombie.transform.position.y > -4f, 150));
+		Vector3 hang = balloon.position - zombie.transform.position;
+		float y = balloon.position.y;
+		HeadlessPlayer.Frames(15);
+		Assert.InRange(balloon.position.y - y, 1.1f, 1.4f);
+		Assert.True((balloon.position - zombie.transform.position - hang).magnitude < 0.01f && hang.y > 1f);
+
+		// a stroke through the zombie kills it for its points; the balloon floats on, slower
+		Vector3 at = Camera.main.WorldToScreenPoint(zombie.transform.position);
+		HeadlessPlayer.Swipe(at.x - 150, at.y, at.x + 150, at.y, 6);
+		Assert.True(zombie.IsDead() && !zombie.balloon.GetBalloonIsKilled());
+		Assert.True(Until(() => Game.CurrentScore >= zombie.MinScorePoints, 30));
+		y = balloon.position.y;
+		HeadlessPlayer.Frames(30);
+		Assert.InRange(balloon.position.y - y, 0.45f, 0.55f);
+
+		// restarted, a stroke through the balloon bursts it: the zombie, uncut, falls away and costs a health point
+		HeadlessPlayer.Key(KeyCode.Escape);
+		HeadlessPlayer.Frames(2);
+		HeadlessPlayer.Tap(480, 288);
+		HeadlessPlayer.Frames(2);
+		HeadlessPlayer.Tap(352, 224);
+		Assert.True(Until(InLevel, 300));
+		zombie = GameFactory.Instance.activeTargets.Find(t => t.balloon != null);
+		Assert.True(Until(() => zombie.transform.position.y > -4f, 150));
+		int health = Game.CurrentHealth;
+		at = Camera.main.WorldToScreenPoint(zombie.balloon.transform.position);
+		HeadlessPlayer.Swipe(at.x - 150, at.y, at.x + 150, at.y, 6);
+		Assert.True(zombie.balloon.GetBalloonIsKilled());
+		Assert.Equal(Target.TargetStates.eFalling, zombie.targetState);
+		Assert.True(Until(() => Game.CurrentHealth < health, 30));
+		Assert.False(zombie.IsDead());
+		Assert.Equal(health - 1, Game.CurrentHealth);
+	}
+
+	[Fact]
+	public void AZombieCarryingASlowMotionUsesItWhenCutAndTheHUDCountsItDown()
+	{
+		PlayChapter1Level(3);	// 1-4's first wave ends with a zombie carrying a slow motion, used at once
+		ConsumableButtonsGUI.ConsumableButton slowMo = ((ConsumableButtonsGUI)UnityEngine.Object.FindObjectOfType(typeof(ConsumableButtonsGUI))).slowMoButton;
+		Target carrier = GameFactory.Instance.activeTargets.Find(t => t.ID == "supply_zombie");
+		Assert.True(Until(() => carrier.targetState == Target.TargetStates.ePeaking, 450));
+		Vector3 at = Camera.main.WorldToScreenPoint(carrier.transform.position);
+		HeadlessPlayer.Swipe(at.x - 200, at.y, at.x + 200, at.y, 6);
+		Assert.True(carrier.IsDead());
+		Assert.True(slowMo.button.gameObject.active && slowMo.TimerUpdating());
+		Assert.True(Until(() => GameTime.timeScale < 0.02f, 30));
+		Assert.Equal(0, Inventory.Instance.GetConsumableQuantity(Inventory.SlowMotion, false, false));
+		// five seconds on, time runs again and the button goes
+		Assert.True(Until(() => GameTime.timeScale == 1f && !slowMo.button.gameObject.active, 300));
 	}
 
 	[Fact]
