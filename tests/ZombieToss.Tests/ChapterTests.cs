@@ -32,6 +32,54 @@ public class ChapterTests : GameTest
 	}
 
 	[Fact]
+	public void TheBackgroundsLayersAreBuiltFromTilesStillOnTheMenuUnlessTheChaptersMoveAndScrollInALevelAtTheirSpeeds()
+	{
+		BootToMenu();
+		Transform[] tiles = RightmostTiles();
+		float[] x = X(tiles);
+		Assert.Equal(3, tiles.Length);
+		HeadlessPlayer.Frames(30);
+		Assert.Equal(x, X(tiles));
+		// a flick to the next chapter carries them along, then they rest again
+		HeadlessPlayer.Swipe(540, 300, 420, 300, 3);
+		HeadlessPlayer.Frames(60);
+		for (int i = 0; i < tiles.Length; i++)
+			Assert.True(tiles[i].position.x < x[i]);
+		HeadlessPlayer.Swipe(420, 300, 540, 300, 3);
+		HeadlessPlayer.Frames(60);
+
+		// chapter 1 plays in the graveyard, whose layers scroll left each at its own speed
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(192, 352);
+		Assert.True(LevelTests.Until(LevelTests.InLevel, 600));
+		Assert.Equal("Graveyard", ChapterManager.Instance.CurrentLevelBackground().backgroundName);
+		tiles = RightmostTiles();
+		x = X(tiles);
+		HeadlessPlayer.Frames(15);
+		float[] speeds = { 0.2f, 0.5f, 1.2f };
+		for (int i = 0; i < tiles.Length; i++)
+			Assert.Equal(x[i] - speeds[i] * 0.5f, tiles[i].position.x, 3);
+	}
+
+	// each background layer's rightmost tile in view (the view is 15 wide about x 0)
+	static Transform[] RightmostTiles()
+	{
+		BackgroundLayer[] layers = GameObject.Find("BackgroundLayers").GetComponentsInChildren<BackgroundLayer>();
+		Transform[] tiles = new Transform[layers.Length];
+		for (int i = 0; i < layers.Length; i++)
+			foreach (BackgroundTile tile in layers[i].GetComponentsInChildren<BackgroundTile>())
+				if (tile.transform.position.x - tile.width / 2 < 7.5f && (tiles[i] == null || tile.transform.position.x > tiles[i].position.x))
+					tiles[i] = tile.transform;
+		return tiles;
+	}
+
+	static float[] X(Transform[] tiles)
+	{
+		return System.Array.ConvertAll(tiles, t => t.position.x);
+	}
+
+	[Fact]
 	public void ASwipeOnTheChapterMenuMovesToTheSecondChapterWhoseLockedButtonAsksForKeys()
 	{
 		BootToMenu();
