@@ -355,15 +355,24 @@ public class LevelTests : GameTest
 	public void AShotgunAndMolotovCocktailsBoughtInTheStoreAreLoadedForLevel1TheCocktailsKillWhatIsInViewAndTheShotgunCuts()
 	{
 		BootToMenu();
-		// the keys and bills the two need, as won levels would give them
-		User.MainUser().GiveUserKeys(5);
-		User.MainUser().AdjustSoftCurrency(8500);
+		// the keys and bills of every level of the two chapters won (each key's reward, as GameOverSuccess pays it)
+		int bills = 0;
+		for (int chapter = 0; chapter < 2; chapter++)
+			for (int level = 0; level < 4; level++)
+			{
+				GameModeEditorData mode = new GameModeEditorData();
+				Assert.True(mode.Load(ChapterManager.Instance.LevelFile(chapter, level)));
+				foreach (GameMode.WinReward reward in mode.WinRewards)
+					bills += reward.currencyReward;
+			}
+		User.MainUser().GiveUserKeys(24);
+		User.MainUser().AdjustSoftCurrency(bills);
 		StoreTests.OpenStore();
-		StoreTests.Pick(400, 387);	// Heavy weapons, the shotgun: 5 keys, 6000 bills
+		StoreTests.Pick(400, 387);	// Heavy weapons, the shotgun: 5 keys, 300 bills
 		HeadlessPlayer.Tap(368, 176);
-		StoreTests.Pick(320, 387);	// Super attacks, the Molotov cocktails: 3 keys, 2500 bills
+		StoreTests.Pick(320, 387);	// Super attacks, the Molotov cocktails: 3 keys, 125 bills
 		HeadlessPlayer.Tap(368, 176);
-		Assert.Equal((0, 2, "MolotovCocktail"), (User.MainUser().GetSoftCurrency(), Inventory.Instance.GetConsumableQuantity(Inventory.SecondaryAmmo), Inventory.Instance.GetCurrentSmartBomb()));
+		Assert.Equal((bills - 425, 2, "MolotovCocktail"), (User.MainUser().GetSoftCurrency(), Inventory.Instance.GetConsumableQuantity(Inventory.SecondaryAmmo), Inventory.Instance.GetCurrentSmartBomb()));
 		HeadlessPlayer.Tap(64, 48);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(480, 300);

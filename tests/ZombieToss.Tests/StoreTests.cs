@@ -37,16 +37,16 @@ public class StoreTests : GameTest
 	{
 		BootToMenu();
 		StoreGUI store = OpenStore();
-		User.MainUser().AdjustSoftCurrency(1000);
+		User.MainUser().AdjustSoftCurrency(200);
 
 		Pick(240, 387);	// Supplies, the health pack
 		Assert.Equal((true, false), Buttons(store));
 		HeadlessPlayer.Tap(368, 176);
-		Assert.Equal(600, User.MainUser().GetSoftCurrency());
+		Assert.Equal(180, User.MainUser().GetSoftCurrency());
 		Assert.Equal(1, Inventory.Instance.GetConsumableQuantity(Inventory.HealthPack));
 		Assert.False(store.storeItemOverlay.gameObject.active);
 
-		// 5000 bills for a health upgrade: no buy button, the gold teeth button instead
+		// 250 bills for a health upgrade: no buy button, the gold teeth button instead
 		store.DisplayItemOverlay(Item("UpgradeHealth"));
 		Assert.Equal((false, true), Buttons(store));
 	}
