@@ -49,10 +49,7 @@ public class ChapterTests : GameTest
 		HeadlessPlayer.Frames(60);
 
 		// chapter 1 plays in the graveyard, whose layers scroll left each at its own speed
-		HeadlessPlayer.Tap(480, 300);
-		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(192, 352);
-		Assert.True(LevelTests.Until(LevelTests.InLevel, 600));
+		LevelTests.StartChapter1Level(0);
 		Assert.Equal("Graveyard", ChapterManager.Instance.CurrentLevelBackground().backgroundName);
 		tiles = RightmostTiles();
 		x = X(tiles);

@@ -16,10 +16,7 @@ public class LevelTests : GameTest
 		// StateMachine seeds Random with the launch time, here always 0: another seed stands for a launch at another time
 		if (seed != null)
 			UnityEngine.Random.seed = seed.Value;
-		HeadlessPlayer.Tap(480, 300);
-		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(192, 352);
-		Assert.True(Until(InLevel, 600));
+		StartChapter1Level(0);
 		Assert.True(Game.GameStarted);
 	}
 
@@ -35,11 +32,17 @@ public class LevelTests : GameTest
 		HeadlessPlayer.Quit();
 		Relaunch();
 		BootToMenu();
+		StartChapter1Level(level);
+		Assert.Equal(level, ChapterManager.Instance.GetCurrentLevelID());
+	}
+
+	// from the chapter menu: chapter 1, level n (from 0), then the load and the intro countdown
+	internal static void StartChapter1Level(int level)
+	{
 		HeadlessPlayer.Tap(480, 300);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(192 * (level + 1), 352);
 		Assert.True(Until(InLevel, 600));
-		Assert.Equal(level, ChapterManager.Instance.GetCurrentLevelID());
 	}
 
 	// frames until done, at most max
@@ -375,10 +378,7 @@ public class LevelTests : GameTest
 		Assert.Equal((bills - 425, 2, "MolotovCocktail"), (User.MainUser().GetSoftCurrency(), Inventory.Instance.GetConsumableQuantity(Inventory.SecondaryAmmo), Inventory.Instance.GetCurrentSmartBomb()));
 		HeadlessPlayer.Tap(64, 48);
 		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(480, 300);
-		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(192, 352);
-		Assert.True(Until(InLevel, 600));
+		StartChapter1Level(0);
 		Weapon shotgun = Armory.Instance.GetSecondaryWeapon();
 		Assert.Equal(("Shotgun", typeof(RangedWeapon)), (shotgun.name, shotgun.GetType()));
 

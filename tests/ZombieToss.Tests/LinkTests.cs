@@ -39,11 +39,7 @@ public class LinkTests : GameTest
 		try
 		{
 			BootToMenu();
-			for (int i = 0; i < 300 && AddressKeeper.PromoAddress != "http://promo.test/"; i++)
-			{
-				Thread.Sleep(10);
-				HeadlessPlayer.Step();
-			}
+			SessionTests.Wait(() => AddressKeeper.PromoAddress == "http://promo.test/");
 			Assert.Equal("http://promo.test/", AddressKeeper.PromoAddress);
 			Assert.Contains("retrieveGameLinks", asked);
 			Assert.False(PlayerPrefs.HasKey("AK_Unknown"));

@@ -27,7 +27,7 @@ public class SessionTests : GameTest, IDisposable
 	}
 
 	// frames, with time for the requests on the wire, until done
-	static bool Wait(Func<bool> done)
+	internal static bool Wait(Func<bool> done)
 	{
 		for (int i = 0; i < 300 && !done(); i++)
 		{
@@ -35,14 +35,6 @@ public class SessionTests : GameTest, IDisposable
 			HeadlessPlayer.Step();
 		}
 		return done();
-	}
-
-	void StartLevel1()
-	{
-		HeadlessPlayer.Tap(480, 300);
-		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(192, 352);
-		Assert.True(LevelTests.Until(LevelTests.InLevel, 600));
 	}
 
 	string[] Snapshots()
@@ -55,7 +47,7 @@ public class SessionTests : GameTest, IDisposable
 	{
 		server = GameServer.Start(PointAtFreePort(), received);
 		BootToMenu();
-		StartLevel1();
+		LevelTests.StartChapter1Level(0);
 		Assert.True(LevelTests.SwipeUntil(() => GUIManager.Instance.activeOverlay == GUIManager.OverlayStates.GameOverSuccess, 150));
 		CutManager cuts = Game.Instance.cutManager;
 		string userSave = Path.Combine(save, "Data", "Saves", "UserSave.dat");
@@ -85,7 +77,7 @@ public class SessionTests : GameTest, IDisposable
 	{
 		int port = PointAtFreePort();
 		BootToMenu();
-		StartLevel1();
+		LevelTests.StartChapter1Level(0);
 		HeadlessPlayer.Tap(921, 512);
 		HeadlessPlayer.Frames(2);
 		HeadlessPlayer.Tap(480, 192);
@@ -93,7 +85,7 @@ public class SessionTests : GameTest, IDisposable
 		HeadlessPlayer.Tap(352, 224);
 		HeadlessPlayer.Frames(300);
 		// playing again saves what was recorded so far; a failed upload on suspend leaves the level going on
-		StartLevel1();
+		LevelTests.StartChapter1Level(0);
 		string snapshot = Assert.Single(Snapshots());
 		HeadlessPlayer.Pause(true);
 		Assert.True(Wait(() => GameObject.Find("Session Uploader") == null));
