@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -13,7 +14,7 @@ public class TutorialTests : GameTest
 	}
 
 	[Fact]
-	public void TheChefLeadsToTheFirstLevelAndARelaunchResumesAtTheSavedSection()
+	public void TheChefLeadsToTheFirstLevelARelaunchResumesAtTheSavedSectionAndLevel2HoldsThreeZombiesForOneComboStroke()
 	{
 		BootWithTutorial();
 		Assert.Equal("ChaptersScrollInFinished", State);
@@ -37,5 +38,30 @@ public class TutorialTests : GameTest
 		BootWithTutorial();
 		Assert.Equal("WaitForFirstLevel", State);
 		Assert.False(TutorialDisplay.Instance.isTutorialOpen);
+
+		// level 1 won (its two messages closed, the end one too), then Next: level 2 holds its first wave at the peak
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(192, 352);
+		Assert.True(LevelTests.Until(() => State == "StartFirstLevel", 600));
+		HeadlessPlayer.Tap(480, 600);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(480, 600);
+		Assert.True(LevelTests.SwipeUntil(() => GUIManager.Instance.activeOverlay == GUIManager.OverlayStates.GameOverSuccess, 150));
+		HeadlessPlayer.Frames(60);
+		HeadlessPlayer.Tap(480, 600);
+		HeadlessPlayer.Frames(60);
+		HeadlessPlayer.Tap(672, 128);
+		Assert.True(LevelTests.Until(() => State == "CutForFirstCombo", 900));
+		List<Target> held = GameFactory.Instance.activeTargets.FindAll(t => !t.IsDead() && t.targetModel.isInFrustrum());
+		Assert.Equal(3, held.Count);
+
+		// one stroke through the three, as they stand on the screen, is the combo the lesson asks for
+		List<Vector3> points = held.ConvertAll(t => Camera.main.WorldToScreenPoint(t.Transform_Ref.position));
+		points.Sort((a, b) => a.x.CompareTo(b.x));
+		HeadlessPlayer.Swipe(points[0].x - 120, points[0].y, points[2].x + 120, points[2].y, 8);
+		Assert.True(LevelTests.Until(() => State == "FirstComboSuccess", 90));
+		CutManager cuts = Game.Instance.cutManager;
+		Assert.Equal(1, cuts.GetComboCount(3 - cuts.MinComboToRegister()));
 	}
 }
