@@ -13,6 +13,15 @@ public class TutorialTests : GameTest
 		HeadlessPlayer.Frames(300);
 	}
 
+	// chapter 1 and level 1, where the arrows point, up to the level's first message
+	static void PickChapter1Level1()
+	{
+		HeadlessPlayer.Tap(480, 300);
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(192, 352);
+		Assert.True(LevelTests.Until(() => State == "StartFirstLevel", 600));
+	}
+
 	[Fact]
 	public void TheChefLeadsToTheFirstLevelARelaunchResumesAtTheSavedSectionAndLevel2HoldsThreeZombiesForOneComboStroke()
 	{
@@ -26,10 +35,7 @@ public class TutorialTests : GameTest
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(480, 600);
 		Assert.True(LevelTests.Until(() => State == "ShowFirstChapterState", 90));
-		HeadlessPlayer.Tap(480, 300);
-		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(192, 352);
-		Assert.True(LevelTests.Until(() => State == "StartFirstLevel", 600));
+		PickChapter1Level1();
 		Assert.Equal("看！前面一群疯狂的亡灵！", TutorialDisplay.Instance.tutorialTextMesh.text);
 
 		// leaving saves the section, and the next launch waits for the first level again
@@ -40,10 +46,7 @@ public class TutorialTests : GameTest
 		Assert.False(TutorialDisplay.Instance.isTutorialOpen);
 
 		// level 1 won (its two messages closed, the end one too), then Next: level 2 holds its first wave at the peak
-		HeadlessPlayer.Tap(480, 300);
-		HeadlessPlayer.Frames(30);
-		HeadlessPlayer.Tap(192, 352);
-		Assert.True(LevelTests.Until(() => State == "StartFirstLevel", 600));
+		PickChapter1Level1();
 		HeadlessPlayer.Tap(480, 600);
 		HeadlessPlayer.Frames(30);
 		HeadlessPlayer.Tap(480, 600);
