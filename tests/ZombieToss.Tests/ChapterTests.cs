@@ -77,7 +77,7 @@ public class ChapterTests : GameTest
 	}
 
 	[Fact]
-	public void ASwipeOnTheChapterMenuMovesToTheSecondChapterWhoseLockedButtonAsksForKeys()
+	public void ASwipeOnTheChapterMenuMovesToTheSecondChapterWhoseLockedButtonAsksForKeysButTheUnlockedFirstDoesNot()
 	{
 		BootToMenu();
 		ChapterSelectScreen screen = (ChapterSelectScreen)Object.FindObjectOfType(typeof(ChapterSelectScreen));
@@ -91,6 +91,17 @@ public class ChapterTests : GameTest
 		Assert.True(TutorialDisplay.Instance.isTutorialOpen);
 		Assert.Contains("还需要6个", TutorialDisplay.Instance.tutorialTextMesh.text);
 		Assert.Equal(GUIManager.MenuStates.ChapterSelect, GUIManager.Instance.menuState);
+
+		// its two messages closed, the unlocked first chapter beside the centred second asks for no keys
+		HeadlessPlayer.Frames(60);
+		HeadlessPlayer.Tap(480, 600);
+		HeadlessPlayer.Frames(60);
+		HeadlessPlayer.Tap(480, 600);
+		Assert.True(LevelTests.Until(() => !TutorialDisplay.Instance.isTutorialOpen, 300));
+		HeadlessPlayer.Tap(100, 300);
+		HeadlessPlayer.Frames(30);
+		Assert.False(TutorialDisplay.Instance.isTutorialOpen);
+		Assert.Equal(1, screen.selectedChapter);
 	}
 
 	[Fact]

@@ -454,7 +454,7 @@ public class ChapterSelectScreen : MonoBehaviour {
 
 		if (chapter == selectedChapter && ChapterManager.Instance.GetChapterUnlocked(chapter))
 			GUIEventManager.chapterSelected(selectedChapter);
-		else if(!ApplicationSettings.Instance.BoolWithKey("UnlockAllLevels")){
+		else if(!ChapterManager.Instance.GetChapterUnlocked(chapter) && !ApplicationSettings.Instance.BoolWithKey("UnlockAllLevels")){
 			int requiredKeys = ChapterManager.Instance.GetChapterKeysRequired(chapter) - ChapterManager.Instance.KeysEarned();
 
 			TutorialDisplay.Instance.Open(
