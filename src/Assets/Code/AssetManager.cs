@@ -17,6 +17,8 @@ public class AssetManager : MonoBehaviour
     private float fPercentLoaded = 0.0f;
 	private float fBundlePercentLoaded = 0.0f;
 	private int pendingLoadCount = 0;
+	private bool bBundleLoading = false;
+	private bool bLoadingAssets = false;
 
 	private List<AssetBundle> loadedBundles = new List<AssetBundle>();
 	private Dictionary<string, string> noLoadBundlePaths = new Dictionary<string, string>();
@@ -48,6 +50,7 @@ public class AssetManager : MonoBehaviour
 		{
 			gameObject.active = true;
 		}
+		bLoadingAssets = true;
 		StartCoroutine(LoadAssets());
 	}
 
@@ -375,10 +378,17 @@ public class AssetManager : MonoBehaviour
 				continue;
 			}
 
+			while (bBundleLoading)
+			{
+				yield return null;
+			}
+			bBundleLoading = true;
 			newAssetBundle = null;
 			yield return StartCoroutine(ELoadBundle(bundlePath));
 
 			AssetBundle assetBundle = newAssetBundle;
+			newAssetBundle = null;
+			bBundleLoading = false;
 
 			if (assetBundle == null)
 			{
@@ -422,7 +432,11 @@ public class AssetManager : MonoBehaviour
 		}
 
 		bAssetsLoaded = true;
-		gameObject.active = false;
+		bLoadingAssets = false;
+		if (pendingLoadCount == 0)
+		{
+			gameObject.active = false;
+		}
 	}
 	
 	private IEnumerator ELoadBundle(string bundleName)
@@ -574,6 +588,10 @@ public class AssetManager : MonoBehaviour
 		AssetBundle bundle = GetLoadedBundle(bundleName, assetName);
 		if (bundle != null)
 		{
+			if (!bundle.Contains(assetName) && bundle.Contains(assetName + CurrentAssetModeTag()))
+			{
+				assetName += CurrentAssetModeTag();
+			}
 			return bundle.Load(assetName);
 		}
 		gameObject.active = true;
@@ -682,22 +700,28 @@ public class AssetManager : MonoBehaviour
 		{
 			path = noLoadBundlePaths[key];
 		}
+		pendingLoadCount++;
+		while (bBundleLoading)
+		{
+			yield return null;
+		}
+		bBundleLoading = true;
 		newAssetBundle = null;
 		bAssetLoadError = false;
 		Debug.Log("Loading: " + inBundleName);
 
-
-		pendingLoadCount++;
 		yield return StartCoroutine(ELoadBundle(path));
 
-		if (newAssetBundle == null)
+		AssetBundle bundle = newAssetBundle; 
+		newAssetBundle = null;
+		bBundleLoading = false;
+
+		if (bundle == null)
 		{
 			Debug.Log("Failed to load: " + inBundleName);
 			OnLoadComplete(callback, null);
 			yield break;
 		}
-		AssetBundle bundle = newAssetBundle; 
-		newAssetBundle = null;
 
 		bool fail = false;
 		if (assetName != null && !bundle.Contains(assetName))
@@ -755,7 +779,7 @@ public class AssetManager : MonoBehaviour
 			}
 		}
 		loadedBundles.Add(bundle);
-		bundleNameMap[bundle] = isNoLoad ? key : bundle.mainAsset.name;
+		bundleNameMap[bundle] = isNoLoad ? key : (bundle.mainAsset != null ? bundle.mainAsset.name : inBundleName);
 		OnLoadComplete(callback, asset);
 	}
 
@@ -773,7 +797,7 @@ public class AssetManager : MonoBehaviour
 		{
 			callback(asset);
 		}
-		if (--pendingLoadCount == 0)
+		if (--pendingLoadCount == 0 && !bLoadingAssets)
 		{
 			gameObject.active = false;
 		}
