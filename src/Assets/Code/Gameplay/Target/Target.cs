@@ -1080,9 +1080,9 @@ public class Target : MonoBehaviour {
         bool shouldDie = false;
         for (int i = 0; i < numLaunched; i++) {
             toLaunch = (AdditionalTargetToLaunch) AdditionalTargetsLaunched.objectAtIndex(i);
-            if ((toLaunch.currentDelay > toLaunch.launchData.delay ||
-                 ((targetState == TargetStates.eDead || targetState == TargetStates.eBurning) && toLaunch.launchData.state != TargetStates.eDead)) &&
-                !shouldDie) {
+            if (toLaunch.currentDelay > toLaunch.launchData.delay ||
+                (((targetState == TargetStates.eDead || targetState == TargetStates.eBurning) && toLaunch.launchData.state != TargetStates.eDead) &&
+                 !shouldDie)) {
                 continue;
             }
 
