@@ -48,9 +48,9 @@ public class ScalableArea : MonoBehaviour
 		//Checks for the Begin, Mid and End objects
 		if(begin == null)
 		{
-			if(GameObject.Find(gameObject.name + "/Begin") != null)
+			if(transform.Find("Begin") != null)
 			{
-				begin = GameObject.Find(gameObject.name + "/Begin");
+				begin = transform.Find("Begin").gameObject;
 			}
 			else
 			{
@@ -60,9 +60,9 @@ public class ScalableArea : MonoBehaviour
 		
 		if(mid == null)
 		{
-			if(GameObject.Find(gameObject.name + "/Mid") != null)
+			if(transform.Find("Mid") != null)
 			{
-				mid = GameObject.Find(gameObject.name + "/Mid");
+				mid = transform.Find("Mid").gameObject;
 			}
 			else
 			{
@@ -72,9 +72,9 @@ public class ScalableArea : MonoBehaviour
 		
 		if(end == null)
 		{
-			if(GameObject.Find(gameObject.name + "/End") != null)
+			if(transform.Find("End") != null)
 			{
-				end = GameObject.Find(gameObject.name + "/End");
+				end = transform.Find("End").gameObject;
 			}
 			else
 			{
