@@ -72,7 +72,7 @@ public class SineWaveFloat : MonoBehaviour {
 		}
 		else
 		{
-			goTransform.position = new Vector3(goTransform.position.x, y, goTransform.position.z);
+			goTransform.position = new Vector3(goTransform.position.x, fixedPosition.y + y, goTransform.position.z);
 		}
 	}
 
