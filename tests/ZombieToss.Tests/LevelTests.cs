@@ -108,6 +108,8 @@ public class LevelTests : GameTest
 		Assert.Equal((3, 50), (ChapterManager.Instance.KeysEarned(), User.MainUser().GetSoftCurrency()));
 		Assert.True(ChapterManager.Instance.GetLevelUnlocked(0, 1));
 		Assert.True(ChapterManager.Instance.BestScoreInLevel(0, 0) > 0);
+		// the first win's time is the level's best
+		Assert.True(ChapterManager.Instance.BestTimeInLevel(0, 0) > 0);
 	}
 
 	[Fact]

@@ -902,7 +902,7 @@ public class ChapterManager : GameFileBase
 		{
 			return;
 		}
-		if (this.mCurrentLevel.bestTime > time)
+		if (this.mCurrentLevel.bestTime <= 0f || this.mCurrentLevel.bestTime > time)
 		{
 			this.mCurrentLevel.bestTime = time;
 		}
