@@ -1,7 +1,6 @@
 public class _CBCallbackEndOfLevel : _CBCallback {
     public override void didDismissInterstitial(string message) {
         base.didDismissInterstitial(message);
-        GameRegainFocusCallback();
     }
 
     public override void didCloseInterstitial(string message) {
