@@ -65,10 +65,11 @@ public class LevelStartSplash : MonoBehaviour
         int textIndex = 0;
         int maxLength = countDownTexts.Length;
 
-        tk2dTextMesh currentText = introText.GetComponent<tk2dTextMesh>();
+        tk2dTextMesh currentText = null;
         // Set-up intro text.
         if (introText)
         {
+            currentText = introText.GetComponent<tk2dTextMesh>();
             introText.SetActiveRecursively(true);
             Init(currentText);            
         }
@@ -82,7 +83,7 @@ public class LevelStartSplash : MonoBehaviour
                 if (textIndex > 0)
                 {
                     countDownTexts[textIndex - 1].SetActiveRecursively(false);
-                } else {
+                } else if (introText) {
                     introText.SetActiveRecursively(false);
                 }
                 
@@ -97,7 +98,7 @@ public class LevelStartSplash : MonoBehaviour
                 }
             } else {
                 float timeTillSwitch = switchTime - Time.time;
-                if (timeTillSwitch < animateTime)
+                if (timeTillSwitch < animateTime && currentText != null)
                 {
                     Color newColor = currentText.color;
                     newColor.a = Mathf.Lerp(1f, 0f, 1f -(timeTillSwitch / animateTime));
