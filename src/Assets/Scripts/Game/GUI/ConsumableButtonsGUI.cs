@@ -351,7 +351,7 @@ public class ConsumableButtonsGUI : MonoBehaviour
 		for (int i = 0; i < size; ++i)
 		{
 			button = null;
-			hasIt = inventoryInstance.GetConsumableQuantity( orderOfIcons[i], false, false) > 0;
+			hasIt = inventoryInstance != null && inventoryInstance.GetConsumableQuantity( orderOfIcons[i], false, false) > 0;
 			
 			switch (orderOfIcons[i])
 			{
