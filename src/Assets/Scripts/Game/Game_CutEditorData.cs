@@ -131,6 +131,8 @@ public class CutEditorData {
         if (Version > GameEditorVersions.CURRENT_VERSION)
         {
             Debug.Log("Cut Editor Data: file could not be open " + LoadFileName + " because this file version is not supported by the current system.  Do you have latest?");
+            file.Close();
+            return false;
         }
         Name = file.ReadString();
         
