@@ -137,7 +137,7 @@ public class ScrollableContainer : MonoBehaviour
                 pixelLength = convertedTopLeft.y - convertedBottomRight.y;
             }
 
-            inputRect = new Rect(convertedTopLeft.x, Screen.height - convertedTopLeft.y, convertedBottomRight.x - convertedTopLeft.x, convertedTopLeft.y - convertedBottomRight.y);
+            inputRect = new Rect(convertedTopLeft.x, convertedBottomRight.y, convertedBottomRight.x - convertedTopLeft.x, convertedTopLeft.y - convertedBottomRight.y);
         }
         else
         {
