@@ -51,7 +51,18 @@ public class SmartBombProjectileBase : SmartBombBase
 		onProjectileThrowAudioName = data.OnProjectileThrowAudioName;
 		onProjectileThrowLoopAudioName = data.OnProjectileThrowLoopAudioName;
         projectileCamera = Camera.main;
-        GameObject projectileCameraObj = GameObject.FindWithTag(data.ProjectileCameraName);
+        GameObject projectileCameraObj = null;
+        if (!string.IsNullOrEmpty(data.ProjectileCameraName))
+        {
+            try
+            {
+                projectileCameraObj = GameObject.FindWithTag(data.ProjectileCameraName);
+            }
+            catch (UnityException)
+            {
+                projectileCameraObj = null;
+            }
+        }
         if (projectileCameraObj != null)
         {
             projectileCamera = projectileCameraObj.GetComponent<Camera>();
@@ -131,6 +142,10 @@ public class SmartBombProjectileBase : SmartBombBase
             if (go != null)
             {
                 go.transform.parent = SmartBombBase.SmartBombsParentTransform;
+            }
+            else
+            {
+                continue;
             }
 
             Projectile projectile = new Projectile();

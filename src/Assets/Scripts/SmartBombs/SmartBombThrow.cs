@@ -47,6 +47,11 @@ public class SmartBombThrow : SmartBombProjectileBase
             num = 1;
         }
         CreateProjectiles(num);
+        if (projectiles.count() == 0)
+        {
+            targetsToHitIndicies.clear();
+            return;
+        }
 
         for (int i = 0; i < num; ++i)
         {

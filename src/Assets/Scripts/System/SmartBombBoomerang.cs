@@ -33,6 +33,12 @@ public class SmartBombBoomerang : SmartBombProjectileBase
 		hasStarted = hasReachedEnd = false;
 		SortTargetsRightToLeft();
 		CreateProjectiles(1);
+		if(projectiles.count() == 0)
+		{
+			boomerang = null;
+			hasReachedEnd = true;
+			return;
+		}
 		boomerang = (Projectile)projectiles.objectAtIndex(0);
 		GameObject projectileObj = boomerang.projectileObj;
 		boomerang.spawnTx = GetRandomSpawnPoint().transform;
@@ -120,7 +126,10 @@ public class SmartBombBoomerang : SmartBombProjectileBase
 			RotateToTargetDirection();
 		}
 		
-		cutVelocity = boomerang.projectileObj.transform.up;
+		if(boomerang != null)
+		{
+			cutVelocity = boomerang.projectileObj.transform.up;
+		}
 		
 		return hasReachedEnd && ret;
 	}
