@@ -80,6 +80,7 @@ public class SubWaveEditorData
 		copyData.moveToIndex = moveToIndex;
 		copyData.foldOut = foldOut;
 		copyData.numTargets = numTargets;
+		copyData.useSharedSpawnPointData = useSharedSpawnPointData;
 		
 		copyData.spawnPointDatas = new SpawnPointEditorData[spawnPointDatas.Length];
 		copyData.sharedMinVelocityMagnitude = sharedMinVelocityMagnitude;
