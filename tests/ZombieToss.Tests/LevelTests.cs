@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -187,7 +188,7 @@ public class LevelTests : GameTest
 	}
 
 	[Fact]
-	public void KillsChargeTheGaugeAndTheFullGaugeFiresTheSmartBombThatKillsWhatIsInView()
+	public void KillsChargeTheGaugeAndTheFullGaugeFiresTheSmartBombThatKillsWhatIsInViewThenEasesTimeBack()
 	{
 		PlayLevel1();
 		ForceGauge gauge = Game.cutManager.forceGauge;
@@ -201,9 +202,13 @@ public class LevelTests : GameTest
 		HeadlessPlayer.SendMessage("UI Camera(Clone)", "ActivateBomb", null);
 		Assert.True(gauge.IsInSlowMo);
 		Assert.False(gauge.IsCurrentRewardMaxed());
-		Assert.True(Until(() => !gauge.IsInSlowMo, 600));
+		List<float> scales = new List<float>();
+		Assert.True(Until(() => { scales.Add(GameTime.timeScale); return !gauge.IsInSlowMo; }, 600));
 		Assert.True(Game.CurrentScore > score);
 		Assert.All(inView, t => Assert.True(t.IsDead()));
+		// time eases back from the slow motion, without a jump
+		int slowest = scales.IndexOf(scales.Min());
+		Assert.Contains(scales.Skip(slowest), s => s > 0.02f && s < 0.99f);
 	}
 
 	[Fact]

@@ -249,10 +249,7 @@ public class SmartBombBase
 		}
 		isDone = true;
 		
-		if(timeScaleState != TimeScaleState.eDone)
-		{
-			timeScaleState = TimeScaleState.eTransOut;
-		}
+		BeginTimeScaleTransOut();
 		
 		// Add charge to Gauge
 		float charge = GetGaugeChargeForTargetKills(bombTargets.count());
@@ -332,13 +329,23 @@ public class SmartBombBase
 		{
 			if(allHit)
 			{
-				timeScaleState = TimeScaleState.eTransOut;
+				BeginTimeScaleTransOut();
 			}
 		}
 		else if(timeScaleEndTiming == TimeScaleEndTiming.eOnFirstHit)
 		{
-			timeScaleState = TimeScaleState.eTransOut;
+			BeginTimeScaleTransOut();
 		}
+	}
+	
+	private void BeginTimeScaleTransOut()
+	{
+		if(timeScaleState == TimeScaleState.eTransOut || timeScaleState == TimeScaleState.eDone)
+		{
+			return;
+		}
+		timeScaleState = TimeScaleState.eTransOut;
+		transTimeScaleCurrentTimeLength = Mathf.Max(0.0f, transTimeScaleTimeLenth - transTimeScaleCurrentTimeLength);
 	}
 	
 	protected virtual void OnTargetKill(Target target)
