@@ -255,7 +255,12 @@ public class SmartBombBoomerang : SmartBombProjectileBase
 		}
 		else
 		{
-			GoToPosition(GetRandomReturnPoint().position, true);
+			Transform returnPoint = GetRandomReturnPoint();
+			if(returnPoint == null)
+			{
+				returnPoint = boomerang.spawnTx;
+			}
+			GoToPosition(returnPoint.position, true);
 		}
 	}
 	
