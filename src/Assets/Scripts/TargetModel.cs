@@ -41,7 +41,7 @@ public class TargetModel : MonoBehaviour
             return;
         }
 
-        if (loopingPFXID == null)
+        if (loopingPFXID == null || loopingPFXID.effectName != loopingPFX)
         {
             loopingPFXID = new ParticleEffectID(loopingPFX);
         }
@@ -2622,7 +2622,7 @@ public class TargetModel : MonoBehaviour
                     for (int partIndex = 0; partIndex < flatPartInfoList; ++partIndex)
                     {
                         // Add the first index, and any other index that shares it's root bone parent.
-                        if (partIndex == 0 || ((ModelPartInfo)tempPartInfoList.objectAtIndex(partIndex)).bone.parent == boneParent)
+                        if (((ModelPartInfo)tempPartInfoList.objectAtIndex(partIndex)).bone.parent == boneParent)
                         {
                             sortTempPartList.addObject(tempPartInfoList.objectAtIndex(partIndex));
                             tempPartInfoList.removeObjectAtIndex(partIndex);
