@@ -59,6 +59,8 @@ public class WaveEditorData
 		if(version > GameEditorVersions.CURRENT_VERSION) 
 		{
 			Debug.Log("Wave Mode Editor: file could not be open " + LoadFileName + " because this file version is not supported by the current system.  Do you have latest?");
+			reader.Close();
+			return false;
 		}
 		
 		WaveName = reader.ReadString();
