@@ -99,7 +99,7 @@ public class StoreGUI : MonoBehaviour
             }
             numCategoriesAvailable++;
         }
-        categoryButtons = new tk2dButton[numCategoriesAvailable];
+        categoryButtons = new tk2dButton[categories.Length];
 
         //init all store category buttons
         for (int i = 0; i < categories.Length; i++)
@@ -143,6 +143,7 @@ public class StoreGUI : MonoBehaviour
             }
 
         }
+        categoryButtons = System.Array.FindAll(categoryButtons, btn => btn != null);
         UpdateTitleText();
         PopulateScrollList();
     }
