@@ -15,7 +15,7 @@ public class DialogDelegate
 	// Check to see if the device is currently displaying an alert to the user.
     public virtual bool IsDeviceDialogOpen() 
 	{
-		return true;	
+		return false;	
 	}
 
 	// Close any currently displayed alerts.
