@@ -278,7 +278,8 @@ public class GameFactoryTargetObj : GameFactoryBaseObj
 					ed = (TargetEditorData)GameFactory.Instance.GetObject(GameFactoryObjIDs.eTargetEditorData, DefaultDarkTargetDataName);
 				}
 			}
-			return;
+			if(ed == null)
+				return;
 		}
 		
 		target.ID = id;
