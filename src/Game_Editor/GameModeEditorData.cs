@@ -105,6 +105,8 @@ public class GameModeEditorData
         if (version > GameEditorVersions.CURRENT_VERSION)
         {
             Debug.Log("Wave Mode Editor: file could not be open " + LoadFileName + " because this file version is not supported by the current system.  Do you have latest?");
+            binaryFileReader.Close();
+            return false;
         }
 
         Name = binaryFileReader.ReadString();
