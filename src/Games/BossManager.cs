@@ -194,6 +194,7 @@ public class BossManager : ISMEventDelegate
             return;
 
         isInBossMode = true;
+        bossWasKilled = false;
         target.wasInBossMode = true;
         bossTarget = target;
         target.SwitchState(Target.TargetStates.eBossHit);
