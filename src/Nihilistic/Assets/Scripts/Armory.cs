@@ -256,7 +256,7 @@ public class Armory
 		{
 			setWeapon = secondaryWeapon;
 		}
-		if(setWeapon == currentWeapon)
+		if(setWeapon == currentWeapon || setWeapon == null)
 		{
 			return false;
 		}
