@@ -279,7 +279,7 @@ public class AssetManager2 : MonoBehaviour
 					bundleData.assetPath = string.Empty;
 					bundleData.assetName = data.assetBundleName + ".bytes";
 					bundleData.noLoadAsset = IsNoLoadBundle( bundleData.assetFileName );
-					mAssetBundles.addValue( bundleData, bundleData.assetName );
+					mAssetBundles.addValue( bundleData, data.assetBundleName );
 				}
 				
 				bundleData.assetToLoadName = data.assetObjectName;
@@ -371,7 +371,7 @@ public class AssetManager2 : MonoBehaviour
 			}
 			
 			GameObject obj = ( data.assetBundle.mainAsset as GameObject );
-			AssetBundleBase bundleBase = obj.GetComponent<AssetBundleBase>();
+			AssetBundleBase bundleBase = obj != null ? obj.GetComponent<AssetBundleBase>() : null;
 			
 			if( GameTime.timeScale == 0.0f )
 			{
@@ -383,7 +383,7 @@ public class AssetManager2 : MonoBehaviour
 			}
 			
 			// Instantiate and Return Objects
-			if( bundleBase.bundleType == AssetBundleBase.BundleType.eInstantiate )
+			if( bundleBase != null && bundleBase.bundleType == AssetBundleBase.BundleType.eInstantiate )
 			{
 				int nCount = 0;
 				if( bundleBase.assets != null )
@@ -403,15 +403,15 @@ public class AssetManager2 : MonoBehaviour
 			Debug.Log( "AssetManager2: Loaded: " + data.assetName );
 			System.Object retData = null;
 		
-			if( bundleBase.assets != null )
+			if( bundleBase != null && bundleBase.assets != null )
 			{
-				if( data.assetName != null )
+				if( data.assetToLoadName != null )
 				{
 					int nCount = bundleBase.assets.Count;
 					int nItter = 0;
 					while( nItter < nCount )
 					{
-						if( bundleBase.assets[ nItter ].name == data.assetName )
+						if( bundleBase.assets[ nItter ].name == data.assetToLoadName )
 						{
 							retData = bundleBase.assets[ nItter ];
 							break;
