@@ -163,7 +163,7 @@ public class BackgroundLayer : MonoBehaviour {
 			BackgroundTile worldSpaceTile = (BackgroundTile)GameFactory.Instance.GetObject( GameFactoryBaseObj.GameFactoryObjIDs.eBackgroundTile, tileOrderNames[ tileIndex ] );
 			if( worldSpaceTile == null )
 			{
-				continue;
+				break;
 			}
 			
 			if( worldSpaceTile.renderer != null )
@@ -234,7 +234,7 @@ public class BackgroundLayer : MonoBehaviour {
 			BackgroundTile worldSpaceTile = (BackgroundTile)GameFactory.Instance.GetObject( GameFactoryBaseObj.GameFactoryObjIDs.eBackgroundTile, tileOrderNames[ tileIndex ] );
 			if( worldSpaceTile == null )
 			{
-				continue;
+				break;
 			}
 			
 			if( worldSpaceTile.renderer != null )
@@ -268,7 +268,7 @@ public class BackgroundLayer : MonoBehaviour {
 				BackgroundTile worldSpaceTile = (BackgroundTile)GameFactory.Instance.GetObject( GameFactoryBaseObj.GameFactoryObjIDs.eBackgroundTile, tileOrderNames[ renderOrderIndex ] );
 				if( worldSpaceTile == null )
 				{
-					continue;
+					break;
 				}
 				
 				if( worldSpaceTile.renderer != null )
