@@ -574,6 +574,8 @@ public class AudioManager : MonoBehaviour
         {
             if (sound.curStartTime < 0f)
                 sound.curStartTime = 0f;
+            else if (sound.curStartTime > Time.timeSinceLevelLoad)
+                sound.curStartTime = Time.timeSinceLevelLoad - sound.maxPlayTime;
 
             if (sound.maxPlayTime > (Time.timeSinceLevelLoad - sound.curStartTime))
                 return null;
