@@ -410,6 +410,7 @@ public class Game : MonoBehaviour
 
         realDeltaTime = 0;
         
+        SessionID = PlayerPrefs.GetInt("SessionID", 0);
         AppSessionID = PlayerPrefs.GetInt("AppSessionID", -1);
         AppSessionID++;
         PlayerPrefs.SetInt("AppSessionID", AppSessionID);
@@ -434,7 +435,7 @@ public class Game : MonoBehaviour
     private int LastChapterID = -1;
     private int LastLevelID = -1;
     private int RetriesThisSession = -1;
-    private int SessionID = PlayerPrefs.GetInt("SessionID", 0);
+    private int SessionID = 0;
     private int AppSessionID = -1;
     
     public void ApplyGameStartAnalytics() {
@@ -680,6 +681,7 @@ public class Game : MonoBehaviour
             endOfGameAudio = null;
         }
         
+        endTimeScale = Game.initialTimeScale;
         EndTimeTransition();
         
         Inventory.Instance.EndRound();
