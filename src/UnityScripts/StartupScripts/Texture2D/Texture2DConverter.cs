@@ -52,7 +52,8 @@ public class Bitmap : FormatBase
         uint height = (uint)texture.height;
 
         // Size of the image data
-        uint imageSize = (width * height) * bytesPerPixel;
+        uint rowPadding = (4 - (width * bytesPerPixel) % 4) % 4;
+        uint imageSize = (width * bytesPerPixel + rowPadding) * height;
 
         // File Header
         writer.Write((byte)'B');
@@ -89,6 +90,10 @@ public class Bitmap : FormatBase
             {
                 pixelWriter(writer, pixels[x + y * (long)width]);
             }
+            for (uint p = 0; p < rowPadding; ++p)
+            {
+                writer.Write((byte)0);
+            }
         }
 
         writer.Close();
@@ -100,9 +105,9 @@ public class Bitmap : FormatBase
     static private void WriterRGB16(MBinaryWriter writer, Color pixel)
     {
         ushort r = (byte)((byte)(pixel.r * 255) >> 3);
-        ushort g = (byte)((byte)(pixel.g * 255) >> 2);
+        ushort g = (byte)((byte)(pixel.g * 255) >> 3);
         ushort b = (byte)((byte)(pixel.b * 255) >> 3);
-        ushort index = (ushort)(r << 11);
+        ushort index = (ushort)(r << 10);
         index |= (ushort)(g << 5);
         index |= b;
         writer.Write(index);
@@ -227,9 +232,9 @@ public class Targa : FormatBase
         ushort g = (byte)((byte)(pixel.g * 255) >> 3);
         ushort b = (byte)((byte)(pixel.b * 255) >> 3);
         ushort a = (byte)(pixel.a == 0 ? 0x00 : 0x01);
-        ushort index = r;
-        index |= (ushort)(b << 5);
-        index |= (ushort)(g << 10);
+        ushort index = b;
+        index |= (ushort)(g << 5);
+        index |= (ushort)(r << 10);
         index |= (ushort)(a << 15);
         writer.Write(index);
     }
@@ -251,9 +256,9 @@ public class Targa : FormatBase
         byte r = (byte)(pixel.r * 255);
         byte a = (byte)(pixel.a * 255);
 
-        writer.Write(a);
         writer.Write(b);
         writer.Write(g);
         writer.Write(r);
+        writer.Write(a);
     }
 }
