@@ -194,8 +194,9 @@ public class User : GameFileBase
 			
 			mUserDataLoaded = true;
 		}
-		catch 
+		catch (System.Exception e)
 		{
+			Debug.LogError("User.LoadUserData failed: " + e);
 		}
 	}
 	
