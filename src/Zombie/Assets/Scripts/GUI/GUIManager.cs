@@ -1399,7 +1399,7 @@ public partial class GUIManager : MonoBehaviour {
         tk2dTextMesh[] textMeshes = go.GetComponentsInChildren<tk2dTextMesh>();
 
         while (Time.realtimeSinceStartup < endTime) {
-            float scale = Mathf.Lerp(((endTime - Time.realtimeSinceStartup) / fadeTime), fadeStart, fadeEnd);
+            float scale = Mathf.Lerp(fadeEnd, fadeStart, ((endTime - Time.realtimeSinceStartup) / fadeTime));
 
             foreach (tk2dBaseSprite sprite in sprites) {
                 Color newColor = sprite.color;
@@ -1425,7 +1425,9 @@ public partial class GUIManager : MonoBehaviour {
             textMesh.color = newColor;
         }
 
-        go.SetActiveRecursively(false);
+        if (fadeEnd < fadeStart) {
+            go.SetActiveRecursively(false);
+        }
     }
 
     public void ActivateChapterSelect()
@@ -1604,8 +1606,8 @@ public partial class GUIManager : MonoBehaviour {
             inGameHUD.EndAlphaBackgroundTrans();
             activeOverlay = OverlayStates.None;
             reviveCallback(true);
+            reviveCallback = null;
         }
-        reviveCallback = null;
     }
 
     public void DieAlready()
