@@ -315,7 +315,7 @@ public class CutManager : ISMEventDelegate
 		}
 
 		// add to combo if target isn't the same dark side as player
-		if(data.target.IsNeutral || data.target.isDark != Game.Instance.gameMode.isDark)
+		if(data.target.IsNeutral || Game.Instance.gameMode == null || data.target.isDark != Game.Instance.gameMode.isDark)
 		{
 			// set your combo details to correspond to this target now
 			cutsInCurrentCombo++;
