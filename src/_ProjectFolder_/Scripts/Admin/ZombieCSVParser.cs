@@ -439,6 +439,8 @@ public static class ZombieCSVParser
 
 		int minComboCount = 0;
 		int maxComboCount = 0;
+		bool hasMinCombo = false;
+		bool hasMaxCombo = false;
 		fileOutStr += "\nMin Register Combo,";
 		for (int c = 0; c < chapterCount; ++c)
 		{
@@ -463,7 +465,9 @@ public static class ZombieCSVParser
 				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kMinKey);
 				try
 				{
-					minComboCount = int.Parse(beautyPrivate);
+					int parsedMin = int.Parse(beautyPrivate);
+					minComboCount = hasMinCombo ? Math.Min(minComboCount, parsedMin) : parsedMin;
+					hasMinCombo = true;
 				}
 				catch
 				{
@@ -497,7 +501,9 @@ public static class ZombieCSVParser
 				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kMaxKey);
 				try
 				{
-					maxComboCount = int.Parse(beautyPrivate);
+					int parsedMax = int.Parse(beautyPrivate);
+					maxComboCount = hasMaxCombo ? Math.Max(maxComboCount, parsedMax) : parsedMax;
+					hasMaxCombo = true;
 				}
 				catch
 				{
