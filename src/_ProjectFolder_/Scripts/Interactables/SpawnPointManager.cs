@@ -113,7 +113,7 @@ public class SpawnPointManager : MonoBehaviour
 	// returns a Random Spawn Points
 	public SpawnPoint GetRandomSpawnPoint()
 	{
-		if ( spawnPoints == null )
+		if ( spawnPoints == null || spawnPoints.Length == 0 )
 			return null;
 		
 		int index = UnityEngine.Random.Range( 0, spawnPoints.Length );		
