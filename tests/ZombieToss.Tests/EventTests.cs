@@ -23,17 +23,17 @@ public class EventTests : GameTest
 		machine.RegisterEventDelegate("CutManager", cuts, new[] { "target_reached_out_of_bounds", "cut" });
 		machine.RegisterEventDelegate("BossManager", boss, new[] { "boss_hit" });
 
-		// as Target and WeaponTargetTable post: to every delegate, at the next update, once
-		Assert.True(machine.PostEvent(machine.CreateEvent("Cut", 7), null));
+		// as Target and WeaponTargetTable post: to the delegates registered for its name, at the next update, once
+		Assert.True(machine.PostEvent(machine.CreateEvent("cut", 7), null));
 		Assert.Empty(cuts.heard);
 		HeadlessPlayer.Frames(2);
 		Assert.Equal(new[] { "cut 7" }, cuts.heard);
-		Assert.Equal(new[] { "cut 7" }, boss.heard);
+		Assert.Empty(boss.heard);
 
 		// to one delegate by name
 		machine.PostEvent(machine.CreateEvent("boss_hit", 9), "BossManager");
 		HeadlessPlayer.Step();
-		Assert.Equal("posted boss_hit 9", boss.heard[1]);
+		Assert.Equal("posted boss_hit 9", boss.heard[0]);
 		Assert.Single(cuts.heard);
 
 		// a delegate that handles a broadcast ends it
@@ -41,6 +41,6 @@ public class EventTests : GameTest
 		machine.BroadcastEvent("target_reached_out_of_bounds");
 		HeadlessPlayer.Step();
 		Assert.Equal("target_reached_out_of_bounds ", cuts.heard[1]);
-		Assert.Equal(2, boss.heard.Count);
+		Assert.Single(boss.heard);
 	}
 }

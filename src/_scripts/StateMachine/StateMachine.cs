@@ -319,7 +319,7 @@ public class StateMachine
 			if(mCurrentState != null)
 			{
 				mCurrentState.OnExit();
-				while(!mCurrentState.OnUnloadingState()) {}
+				while(mCurrentState.OnUnloadingState()) {}
 			}
 			
 			mNextState		= null;
@@ -327,7 +327,7 @@ public class StateMachine
 			
 			if(st != null)
 			{
-				while(!mCurrentState.OnLoadingState()) {}
+				while(mCurrentState.OnLoadingState()) {}
 				st.OnEnter();
 			}
 			
@@ -341,7 +341,6 @@ public class StateMachine
 		{
 			DisplayLoadingScreen();
 			mCurrentState = mNextState;	
-			mCurrentState.OnEnter();
 			mCurrentState.OnLoadingBegin();
 			mSubStateDelegate = State_Loading;
 			
@@ -592,18 +591,18 @@ public class StateMachine
 				if(reciever == null)
 				{
 					string eventName = ev.EventName();
-					if(eventName == null)
+					if(eventName != null)
 					{
 						MTools.MArray eventDelegates = (MTools.MArray)mDelegateRegisterdEvents.objectWithKey(eventName);
-						int evCount = eventDelegates.count();
+						int evCount = eventDelegates != null ? eventDelegates.count() : 0;
 						
 						for (int p = 0; p < evCount; ) 
 						{
-							ISMEventDelegate del = (ISMEventDelegate)eventDelegates.objectAtIndex(i);
+							ISMEventDelegate del = (ISMEventDelegate)eventDelegates.objectAtIndex(p);
 							if(del.OnBroadcaseEvent(ev))
 								break;
 							
-							i++;
+							p++;
 						}
 						
 					}
@@ -658,11 +657,10 @@ public class StateMachine
 				
 				e = e.ToLower();
 				
-				MTools.MArray indexedDelegates = (MTools.MArray)mRegisteredDelegates.objectWithKey(e);
+				MTools.MArray indexedDelegates = (MTools.MArray)mDelegateRegisterdEvents.objectWithKey(e);
 				if(indexedDelegates == null)
 				{
 					indexedDelegates = new MTools.MArray(2);
-					indexedDelegates.addObject(del);
 					
 					mDelegateRegisterdEvents.addValue(indexedDelegates, e);
 				}
