@@ -154,7 +154,10 @@ public class SMMenuState : SMBaseState
 		{
 			if(CanShowChartboost())
 			{
-				Chartboost.ShowInterstitial("WakeFromPause");
+				if(!ApplicationSettings.Instance.BoolWithKey("UseW3i"))
+				{
+					Chartboost.ShowInterstitial("WakeFromPause");
+				}
 				Debug.Log("============= Chartboost Finish");
 			}
 		}
