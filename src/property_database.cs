@@ -90,6 +90,7 @@ public class PropParser {
 		char[] delimeters2 = {'\t'}; //For tab separated values
         
         inStringToParse = inStringToParse.Replace(",", string.Empty);
+        inStringToParse = inStringToParse.Replace("\r", string.Empty).TrimEnd('\n');
 
 		string[] lines = inStringToParse.Split(delimeters);
 		string[] instructionSet = lines[inInstructionRow].Split(delimeters2);
@@ -104,7 +105,7 @@ public class PropParser {
         //-- grab data types 
         for (int i = 0; i < instructionSplitCount; i ++) {
             string tmpLine = instructionSet[i];
-            char val       = tmpLine[0];
+            char val       = tmpLine.Length > 0 ? tmpLine[0] : ' ';
             val = System.Char.ToLower(val); // fix for capitol issue
 
             if(val == 's') {
@@ -116,7 +117,7 @@ public class PropParser {
             else {
                 dataTypes[i] = PropDatabase.PropDataType_int; // 0
             }
-            dataKeys[i]  = tmpLine.Substring(2, tmpLine.Length - 2);
+            dataKeys[i]  = tmpLine.Length >= 2 ? tmpLine.Substring(2, tmpLine.Length - 2) : string.Empty;
         }//--for
         
         //-- preset table data with row_count,
