@@ -219,7 +219,7 @@ public class ForceGauge {
 	}
 	
 	private void UpdateSlowMo() {
-		if ( !isInSlowMo || Game.Instance.gameMode.bossManager.IsInBossMode || 
+		if ( !isInSlowMo || (Game.Instance.gameMode != null && Game.Instance.gameMode.bossManager.IsInBossMode) || 
                 (Game.Instance.gameMode != null && !Game.Instance.gameMode.hasGauge) )
             return;
         
