@@ -122,6 +122,8 @@ public class TargetEditorData {
         {
             UnityEngine.Debug.Log("Target Editor Data: file could not be open " 
 		                                + LoadFileName + " because this file version is not supported by the current system.  Do you have latest?");
+            Stream.Close();
+            return false;
 		}
 
 		Name = Stream.ReadString();

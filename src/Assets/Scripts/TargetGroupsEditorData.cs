@@ -89,6 +89,8 @@ public class TargetGroupsEditorData
 		if(version > GameEditorVersions.CURRENT_VERSION) 
 		{
 			Debug.Log("TargetGroups Editor Data: file could not be open " + TargetGroupsFileName + " because this file version is not supported by the current system.  Do you have latest?");
+			reader.Close();
+			return false;
 		}
 		
 		int size = reader.ReadInt();
