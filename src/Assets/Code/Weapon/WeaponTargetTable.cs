@@ -124,7 +124,7 @@ public class WeaponTargetTable
 			SMEvent			eventData			= stateMachine.CreateEvent("cut", cutInfo);
 			stateMachine.PostEvent(eventData);
 			
-			if (!target.IsNeutral && target.isDark == Game.Instance.gameMode.isDark && cutInfo.isKill && Armory.Instance.GetSecondaryWeapon() != Armory.Instance.GetCurrentWeapon())
+			if (!target.IsNeutral && Game.Instance.gameMode != null && target.isDark == Game.Instance.gameMode.isDark && cutInfo.isKill && Armory.Instance.GetSecondaryWeapon() != Armory.Instance.GetCurrentWeapon())
 			{
 				Game.Instance.RemoveHealth(target.AttackPoints);
 			}

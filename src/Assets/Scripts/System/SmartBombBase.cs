@@ -208,7 +208,7 @@ public class SmartBombBase
 		foreach(Target target in targets)
 		{
 			// Only hit targets of the opposite side
-			if(target.isDark == Game.Instance.gameMode.isDark)
+			if(Game.Instance.gameMode != null && target.isDark == Game.Instance.gameMode.isDark)
 			{
 				continue;
 			}
@@ -396,7 +396,7 @@ public class SmartBombBase
 		
 		ForceGauge forceGauge = Game.Instance.cutManager.forceGauge;
 		
-		if(target.isBoss && target.isDark != Game.Instance.gameMode.isDark)
+		if(target.isBoss && (Game.Instance.gameMode == null || target.isDark != Game.Instance.gameMode.isDark))
 		{
 			StateMachine SM = StateMachine.MainInstance();
 			SMEvent e = SM.CreateEvent("boss_hit", target);

@@ -249,7 +249,7 @@ public class Target : MonoBehaviour {
     }
 
     public bool IsFriendly() {
-        return !IsNeutral && (isDark == Game.Instance.gameMode.isDark);
+        return !IsNeutral && Game.Instance.gameMode != null && (isDark == Game.Instance.gameMode.isDark);
     }
 
     public void EnableFriendlyCollision(bool bEnable) {
