@@ -61,7 +61,7 @@ public static class ZombieCSVParser
 
 		int i = 0;
 		MTools.MArray sortedArray = new MTools.MArray ();
-		int hailCount = 0;
+		int nodeCount = 0;
 		int count = gameSessions.count ();
 
 		for(i = 0; i < count; ++i)
@@ -106,11 +106,11 @@ public static class ZombieCSVParser
                     node.session = session;
                     node.gameID = gameIDStr;
                     sortedArray.addObject(node);
-                    hailCount++;
+                    nodeCount++;
 				
 		}
 
-		count = hailCount;
+		count = nodeCount;
 
 		if( count <= 0 )
 			return fileOutStr;
@@ -160,7 +160,7 @@ public static class ZombieCSVParser
 
 		string fileOutStr = "Chapter,";
 		int chapterCount = sessionList.count();
-		int hailCount = 0;
+		int totalSessionCount = 0;
 		for (int c = 0; c < chapterCount; ++c)
 		{
 			MTools.MArray sessionChapterList = sessionList.objectAtIndex(c);
@@ -169,7 +169,7 @@ public static class ZombieCSVParser
 			if(0 == sessionCount)
 				continue;
 
-			hailCount += sessionCount;
+			totalSessionCount += sessionCount;
 		}
 
 		for (int c = 0; c < chapterCount; ++c)
@@ -250,7 +250,7 @@ public static class ZombieCSVParser
 			}
 		}
 
-		fileOutStr += DrawWhiteSpace(hailCount);
+		fileOutStr += DrawWhiteSpace(totalSessionCount);
 
 		fileOutStr += "\nDevice Type,";
 		for (int c = 0; c < chapterCount; ++c)
@@ -273,8 +273,8 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kDeviceTypeKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kDeviceTypeKey);
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -299,8 +299,8 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kDevicePlatformKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kDevicePlatformKey);
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -325,12 +325,12 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kDeviceModelKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kDeviceModelKey);
+				fileOutStr += value + ",";
 			}
 		}
 
-		fileOutStr += DrawWhiteSpace(hailCount);
+		fileOutStr += DrawWhiteSpace(totalSessionCount);
 
 
 		fileOutStr += "\nFPS High,";
@@ -354,8 +354,8 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kFPSHighKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kFPSHighKey);
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -380,8 +380,8 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kFPSKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kFPSKey);
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -406,11 +406,11 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kFPSLowKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kFPSLowKey);
+				fileOutStr += value + ",";
 			}
 		}
-		fileOutStr += DrawWhiteSpace(hailCount);
+		fileOutStr += DrawWhiteSpace(totalSessionCount);
 
 		fileOutStr += "\nTotal Combos,";
 		for (int c = 0; c < chapterCount; ++c)
@@ -432,8 +432,8 @@ public static class ZombieCSVParser
 					fileOutStr += ",";
 					continue;
 				}
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kQuantityKeys);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kQuantityKeys);
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -462,10 +462,10 @@ public static class ZombieCSVParser
 					continue;
 
 				}
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kMinKey);
+				string value = (string)sessionEvent.eventData.objectWithKey(kMinKey);
 				try
 				{
-					int parsedMin = int.Parse(beautyPrivate);
+					int parsedMin = int.Parse(value);
 					minComboCount = hasMinCombo ? Math.Min(minComboCount, parsedMin) : parsedMin;
 					hasMinCombo = true;
 				}
@@ -473,7 +473,7 @@ public static class ZombieCSVParser
 				{
 				}
 
-				fileOutStr += beautyPrivate + ",";
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -498,10 +498,10 @@ public static class ZombieCSVParser
 					continue;
 				}
 
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kMaxKey);
+				string value = (string)sessionEvent.eventData.objectWithKey(kMaxKey);
 				try
 				{
-					int parsedMax = int.Parse(beautyPrivate);
+					int parsedMax = int.Parse(value);
 					maxComboCount = hasMaxCombo ? Math.Max(maxComboCount, parsedMax) : parsedMax;
 					hasMaxCombo = true;
 				}
@@ -509,7 +509,7 @@ public static class ZombieCSVParser
 				{
 				}
 
-				fileOutStr += beautyPrivate + ",";
+				fileOutStr += value + ",";
 			}
 		}
 
@@ -538,14 +538,14 @@ public static class ZombieCSVParser
 
 
 
-					string beautyPrivate = (string)sessionEvent.eventData.objectWithKey("Combo_" + comboCount);
+					string value = (string)sessionEvent.eventData.objectWithKey("Combo_" + comboCount);
 
-					fileOutStr += beautyPrivate + ",";
+					fileOutStr += value + ",";
 				}
 			}
 		}
 		
-		fileOutStr += DrawWhiteSpace(hailCount);
+		fileOutStr += DrawWhiteSpace(totalSessionCount);
 
 		fileOutStr += "\nScore,";
 		for (int c = 0; c < chapterCount; ++c)
@@ -567,12 +567,12 @@ public static class ZombieCSVParser
 					fileOutStr += ",";
 					continue;
 				}
-				string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kScoreKey);
-				fileOutStr += beautyPrivate + ",";
+				string value = (string)sessionEvent.eventData.objectWithKey(kScoreKey);
+				fileOutStr += value + ",";
 			}
 		}
 
-		fileOutStr += DrawWhiteSpace(hailCount);
+		fileOutStr += DrawWhiteSpace(totalSessionCount);
 
 		for( int g = 0; g < 5 /* Max Guage value */; ++g)
 		{
@@ -596,8 +596,8 @@ public static class ZombieCSVParser
 						fileOutStr += ",";
 						continue;
 					}
-					string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kWavesKeys);
-					fileOutStr += beautyPrivate + ",";
+					string value = (string)sessionEvent.eventData.objectWithKey(kWavesKeys);
+					fileOutStr += value + ",";
 				}
 			}
 			
@@ -621,8 +621,8 @@ public static class ZombieCSVParser
 						fileOutStr += ",";
 						continue;
 					}
-					string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kRemainWavesKeys);
-					fileOutStr += beautyPrivate + ",";
+					string value = (string)sessionEvent.eventData.objectWithKey(kRemainWavesKeys);
+					fileOutStr += value + ",";
 				}
 			}
 
@@ -647,13 +647,13 @@ public static class ZombieCSVParser
 						fileOutStr += ",";
 						continue;
 					}
-					string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kScoreKey);
-					fileOutStr += beautyPrivate + ",";
+					string value = (string)sessionEvent.eventData.objectWithKey(kScoreKey);
+					fileOutStr += value + ",";
 				}
 			}
 		}
 
-		fileOutStr += DrawWhiteSpace(hailCount);
+		fileOutStr += DrawWhiteSpace(totalSessionCount);
 
 		for( int g = 0; g < 3 /* Max PlayerHit value */; ++g)
 		{
@@ -678,8 +678,8 @@ public static class ZombieCSVParser
 						fileOutStr += ",";
 						continue;
 					}
-					string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kWavesKeys);
-					fileOutStr += beautyPrivate + ",";
+					string value = (string)sessionEvent.eventData.objectWithKey(kWavesKeys);
+					fileOutStr += value + ",";
 				}
 			}
 			
@@ -703,8 +703,8 @@ public static class ZombieCSVParser
 						fileOutStr += ",";
 						continue;
 					}
-					string beautyPrivate = (string)sessionEvent.eventData.objectWithKey(kQuantityKeys);
-					fileOutStr += beautyPrivate + ",";
+					string value = (string)sessionEvent.eventData.objectWithKey(kQuantityKeys);
+					fileOutStr += value + ",";
 				}
 			}
 		}
