@@ -238,7 +238,7 @@ public class GameFile
         }
 		
         bool repeat = false;
-        string pathite = string.Empty;
+        string suffix = string.Empty;
         const string extension = ".old";
         if (isClearGame) {
             repeat = true;
@@ -251,14 +251,14 @@ public class GameFile
         for (int attempt = 0; attempt < 2; attempt++) {
             repeat = false;
             GameFileReader file = new GameFileReader();
-            if (!file.Open (mFileName + pathite)) {
+            if (!file.Open (mFileName + suffix)) {
                 repeat = true;
-                pathite = extension;
+                suffix = extension;
                 file = null;
             } else if (!file.IsOpen ()) {
                 repeat = true;
                 file = null;
-                pathite = extension;
+                suffix = extension;
             } else {
                 try {
                     int readVersion = file.ReadInt ();
@@ -278,25 +278,25 @@ public class GameFile
                     int numInterfaces = mFileInterfaces.count ();
                     int numIds = file.ReadInt ();
                     for (int q = 0; q < numIds; q++) {
-                        string texture = file.ReadString ();
-                        short textureVersion = file.ReadShort ();
+                        string fileID = file.ReadString ();
+                        short fileVersion = file.ReadShort ();
 						
                         IGameFile gInterface = null;
                         for (int r = 0; r < numInterfaces; r++) {
-                            IGameFile interfass = (IGameFile)mFileInterfaces.objectAtIndex (r);
-                            if (texture == interfass.FileID ()) {
-                                gInterface = interfass;
+                            IGameFile candidate = (IGameFile)mFileInterfaces.objectAtIndex (r);
+                            if (fileID == candidate.FileID ()) {
+                                gInterface = candidate;
                                 break;
                             }
                         }
                         if (gInterface != null) {
-                            if (gInterface.VersionCheck (textureVersion)) {
+                            if (gInterface.VersionCheck (fileVersion)) {
                                 gInterface.Read (file);
                             } else {
-                                throw new Exception ("Invalid Id Version: " + texture);
+                                throw new Exception ("Invalid Id Version: " + fileID);
                             }
                         } else {
-                            UnityEngine.Debug.Log ("Invalid File Data In File: " + texture);
+                            UnityEngine.Debug.Log ("Invalid File Data In File: " + fileID);
                         }
                     }
 					
@@ -306,7 +306,7 @@ public class GameFile
                     UnityEngine.Debug.Log ("GameFile: Error: " + ex2.Message + "\nStack: " + ex2.StackTrace);
                     file.Close ();
                     repeat = true;
-                    pathite = extension;
+                    suffix = extension;
                 }
                 file = null;
                 if (!repeat) {
