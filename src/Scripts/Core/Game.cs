@@ -439,9 +439,9 @@ public class Game : MonoBehaviour
     private int AppSessionID = -1;
     
     public void ApplyGameStartAnalytics() {
-        ChapterManager cohM = ChapterManager.Instance;
-        int curChapID = cohM.GetCurrentChapterID();
-        int curLvlID = cohM.GetCurrentLevelID();
+        ChapterManager cManager = ChapterManager.Instance;
+        int curChapID = cManager.GetCurrentChapterID();
+        int curLvlID = cManager.GetCurrentLevelID();
         
         if(curChapID != LastChapterID || curLvlID != LastLevelID) {
             ApplyGameEndAnalytics();
