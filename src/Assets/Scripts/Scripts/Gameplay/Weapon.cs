@@ -360,10 +360,10 @@ public class Weapon : MonoBehaviour{
 		SaberInput prevInput = new SaberInput();
 		prevInput.pos = Vector2.zero;
 		
-		int camera = saberInputs.count();
+		int inputCount = saberInputs.count();
 		Vector2 diff;
 		int backwardsTimeLimit = 4;  //based on the past 4 inputscheck them to see if there was slash speed
-		for( int i = 0 ; i < camera ; i++ )
+		for( int i = 0 ; i < inputCount ; i++ )
 		{
 			prevInput = thisInput;
 			thisInput = (SaberInput) saberInputs.objectAtIndex( i );
@@ -378,22 +378,22 @@ public class Weapon : MonoBehaviour{
 			if( diff.sqrMagnitude < saberInputSlashSpeedCollisionRequirementSqr )
 			{
 				saberInputs.clear();
-				camera = 0;
+				inputCount = 0;
 				break;
 			}
 			
 			//show slashspeed ;
-			if(camera - i < backwardsTimeLimit){
+			if(inputCount - i < backwardsTimeLimit){
 				saberInputSlashSpeed += diff.sqrMagnitude;
 				saberInputSlashVelocity += diff;
 			}
 			
 		}
 		
-		saberInputSlashSpeed = ( camera - 1 ) <= 0 ? 0 : saberInputSlashSpeed / ( camera - 1 );
-		saberInputSlashVelocity = ( camera - 1 ) <= 0 ? Vector2.zero : saberInputSlashVelocity / ( camera - 1 );
+		saberInputSlashSpeed = ( inputCount - 1 ) <= 0 ? 0 : saberInputSlashSpeed / ( inputCount - 1 );
+		saberInputSlashVelocity = ( inputCount - 1 ) <= 0 ? Vector2.zero : saberInputSlashVelocity / ( inputCount - 1 );
 		
-		if( collisionGO != null && camera > weaponInputCheckAgianst )
+		if( collisionGO != null && inputCount > weaponInputCheckAgianst )
 		{
 			Vector2 delt = thisInput.pos - prevInput.pos;
 
