@@ -55,10 +55,10 @@ public class ParticleEffectFactoryInterface : MonoBehaviour
             particleEffectContainerObject.transform.parent = this.gameObject.transform;
 
 
-            int nowArray = particleEffectContainers.Length;
+            int containerCount = particleEffectContainers.Length;
             validParticleContailers = new MTools.MArray<ParticleContainer>();
 
-            for (int pNArray = 0; pNArray < nowArray; pNArray++)
+            for (int pNArray = 0; pNArray < containerCount; pNArray++)
             {
                 ParticleContainer container = particleEffectContainers[pNArray];
                 GameObject newContainerObject = new GameObject(string.Empty);
