@@ -24,8 +24,8 @@ public class TargetOffscreenEffect : MonoBehaviour
     private float ScreenAspectX;
     private float ScreenAspectY;
  	
-    private MTools.MArray<TargetOffscreenAttack> mObjectRepository = new MTools.MArray<TargetOffscreenAttack>( 3 );
-    private MTools.MArray<TargetOffscreenAttack> mActiveObjectArray = new MTools.MArray<TargetOffscreenAttack>( 3 );	
+    private MTools.MArray<TargetOffscreenAttack> mObjectRepository = new MTools.MArray<TargetOffscreenAttack>( MAX_TARGET_ATTACKS );
+    private MTools.MArray<TargetOffscreenAttack> mActiveObjectArray = new MTools.MArray<TargetOffscreenAttack>( MAX_TARGET_ATTACKS );	
 
     public class TargetOffscreenAttack
     {
@@ -182,8 +182,8 @@ public class TargetOffscreenEffect : MonoBehaviour
 			
 			bool foundDuplicate = false;
 
-            int atL = mObjectRepository.count();
-			for( int innerIndex = 0 ; innerIndex < atL ; ++innerIndex )
+            int repoLen = mObjectRepository.count();
+			for( int innerIndex = 0 ; innerIndex < repoLen ; ++innerIndex )
 			{
 				TargetOffscreenAttack repoAttack = mObjectRepository.objectAtIndex( innerIndex );
 				
