@@ -446,8 +446,8 @@ public class TargetBalloon : MonoBehaviour {
 			return animName;
 		}
 		
-		int randomIndex = animInfo.animNames.count();
-		animName = (string)animInfo.animNames.objectAtIndex( UnityEngine.Random.Range(0, randomIndex) );
+		int nameCount = animInfo.animNames.count();
+		animName = (string)animInfo.animNames.objectAtIndex( UnityEngine.Random.Range(0, nameCount) );
 		return animName;
 	}
 	
