@@ -529,13 +529,13 @@ public class CutManager : ISMEventDelegate
 	}
 
 	public void CreateKillText( Vector3 pos, string topText, string bottomText, int scoreToAddOnDone, bool goToGauge, bool goToScore,
-								int iconIndex, string iconNameOverrideIndex )
+								int iconIndex, string iconNameOverride )
 	{
-		CreateKillText(pos, topText, bottomText, scoreToAddOnDone, goToGauge, goToScore, iconIndex, iconNameOverrideIndex, -1);
+		CreateKillText(pos, topText, bottomText, scoreToAddOnDone, goToGauge, goToScore, iconIndex, iconNameOverride, -1);
 	}
 
 	public void CreateKillText( Vector3 pos, string topText, string bottomText, int scoreToAddOnDone, bool goToGauge, bool goToScore,
-								int iconIndex, string iconNameOverrideIndex, float lifeTime )
+								int iconIndex, string iconNameOverride, float lifeTime )
 	{
 		ComboText comboText = (ComboText) GameFactory.Instance.GetObject(GameFactoryBaseObj.GameFactoryObjIDs.eComboText, "ComboText");
 		if(comboText == null)
@@ -550,7 +550,7 @@ public class CutManager : ISMEventDelegate
 		comboText.Data = (object)scoreToAddOnDone;
 		comboText.cutManager = this;
 		comboTexts.addObject(comboText);
-		if(string.IsNullOrEmpty(iconNameOverrideIndex))
+		if(string.IsNullOrEmpty(iconNameOverride))
 		{
 			if(lifeTime >= 0)
 			{
@@ -565,11 +565,11 @@ public class CutManager : ISMEventDelegate
 		{
 			if(lifeTime >= 0)
 			{
-				comboText.Prepare(pos, !string.IsNullOrEmpty(topText), !string.IsNullOrEmpty(bottomText), goToGauge, goToScore, iconNameOverrideIndex, lifeTime);
+				comboText.Prepare(pos, !string.IsNullOrEmpty(topText), !string.IsNullOrEmpty(bottomText), goToGauge, goToScore, iconNameOverride, lifeTime);
 			}
 			else
 			{
-				comboText.Prepare(pos, !string.IsNullOrEmpty(topText), !string.IsNullOrEmpty(bottomText), goToGauge, goToScore, iconNameOverrideIndex);
+				comboText.Prepare(pos, !string.IsNullOrEmpty(topText), !string.IsNullOrEmpty(bottomText), goToGauge, goToScore, iconNameOverride);
 			}
 		}
 	}
