@@ -61,7 +61,7 @@ public class PrintTotalObjectInfo : MonoBehaviour
 	public void UpdateObjectsReport(bool generateReportFiles) 
 	{
 		UnityEngine.Object[] r = Resources.FindObjectsOfTypeAll(typeof(UnityEngine.Object));
-		int allSize =(int)r.Length;
+		int allSize =r.Length;
 		if(allSize > mAllHigh){mAllHigh = allSize;}
 		mAll = "All: "+ allSize + " : High: "+ mAllHigh;
 		

@@ -101,7 +101,7 @@ public class Achievements
 		achievmentIDsForTriggers = new Hashtable();
 		for (int i = 0; i < (int)TriggerID.eNumTriggers; i++)
 		{
-			achievmentIDsForTriggers.Add((int)i, new List<int>());
+			achievmentIDsForTriggers.Add(i, new List<int>());
 		}
 	}
 

@@ -62,7 +62,7 @@ public class BossManager : ISMEventDelegate
         transFromBossStartPos = Vector3.zero;
         bossWasKilled = false;
         damageWasDone = false;
-        bossTarget = (Target)null;
+        bossTarget = null;
         isInBossMode = false;
         bossState = BossManager.BossState.eNone;
         camera = Camera.main;
@@ -332,7 +332,7 @@ public class BossManager : ISMEventDelegate
                 transitionTime = 0.0f;
                 bossState = BossManager.BossState.eTransFromBoss;
             }
-            bossTarget = (Target)null;
+            bossTarget = null;
         }
     }
 

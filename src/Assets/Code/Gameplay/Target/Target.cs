@@ -1312,19 +1312,18 @@ public class Target : MonoBehaviour {
 
         if (cd.collider == other) {
             float negativeVelocityNormal = Vector3.Dot(rigidbody_ref.velocity.normalized, cd.forceDirection);
-            float posVel = negativeVelocityNormal;
-            if(posVel > 0f) {
-                rigidbody_ref.AddForce(cd.forceDirection * -1.0f * posVel, ForceMode.Impulse);
+            if(negativeVelocityNormal > 0f) {
+                rigidbody_ref.AddForce(cd.forceDirection * -1.0f * negativeVelocityNormal, ForceMode.Impulse);
             }
             enemies.Remove(enemy);
         }
     }
 
     private void CalculateCollisionForce(Target enemy, CollisionData cd, out Vector3 forceDirection, out float forceDistance) {
-        Vector3 enemyVector = (Vector3)(transform_ref.position - enemy.Transform_Ref.position);
+        Vector3 enemyVector = transform_ref.position - enemy.Transform_Ref.position;
         float enemyDistance = enemyVector.magnitude;
         Vector3 collisionPoint = cd.collider.ClosestPointOnBounds(transform_ref.position);
-        Vector3 collisionVector = (Vector3)(transform_ref.position - collisionPoint);
+        Vector3 collisionVector = transform_ref.position - collisionPoint;
         float collisionDistance = collisionVector.magnitude;
         bool deadOnCenter = collisionDistance == 0f;
         if (deadOnCenter) {

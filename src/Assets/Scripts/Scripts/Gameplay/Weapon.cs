@@ -198,7 +198,7 @@ public class Weapon : MonoBehaviour{
 		else
 		{
 			bDisableInput = bPaused = bHardPaused = false;
-			pauseResumeCallback = (PauseResumeCallback) null;
+			pauseResumeCallback = null;
 
 			SetState( SaberState.eDisabled );
 
@@ -1351,7 +1351,7 @@ public class Weapon : MonoBehaviour{
 
 	public void OnPause()
 	{
-		OnPause( (PauseResumeCallback) null );
+		OnPause( null );
 	}
 
 	public void OnPause( PauseResumeCallback callback )
@@ -1408,7 +1408,7 @@ public class Weapon : MonoBehaviour{
 	
 	public void OnResume()
 	{
-		OnResume( (PauseResumeCallback) null );
+		OnResume( null );
 	}
 
 	public void OnResume( PauseResumeCallback callback )

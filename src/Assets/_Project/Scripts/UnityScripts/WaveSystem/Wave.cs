@@ -166,7 +166,7 @@ public class Wave
 
             int spawnPointDataCount = spawnPointDatas.Length;
             MTools.MArray emptySpawnPointDatasIndex = MTools.MArrayFactory.MArray(spawnPointDataCount);
-            for (int i = 0; i < (int)spawnPointDataCount; ++i)
+            for (int i = 0; i < spawnPointDataCount; ++i)
             {
                 SpawnPointManager.SpawnPoint spawnPoint = SpawnPointManager.Instance.GetSpawnPointByName(spawnPointDatas[i].name);
                 if (spawnPoint == null)
