@@ -19,8 +19,7 @@ public class ObsaLorLink : MonoBehaviour
         {
             uncapLinkButton.scriptWithMethodToInvoke = this;
             uncapLinkButton.name = "UncapLinkButton";
-            string methodName = "UncapLinkButtonPressed";
-            uncapLinkButton.methodToInvoke = methodName;
+            uncapLinkButton.methodToInvoke = "UncapLinkButtonPressed";
             uncapLinkButton.whenToInvoke = POINTER_INFO.INPUT_EVENT.RELEASE;
         }
     }
