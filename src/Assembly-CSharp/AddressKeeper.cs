@@ -44,6 +44,14 @@ public static class AddressKeeper
 		return key != null && System.Array.IndexOf(LinkKeys, key) >= 0;
 	}
 	
+	private static readonly string[] LinkSchemes = { "http", "https", "market", "itms-apps" };
+	
+	private static bool IsLinkAddress(string val)
+	{
+		System.Uri uri;
+		return System.Uri.TryCreate(val, System.UriKind.Absolute, out uri) && System.Array.IndexOf(LinkSchemes, uri.Scheme) >= 0;
+	}
+	
 	static AddressKeeper()
 	{
 		if (!PlayerPrefs.HasKey("AK_AmazonStore"))
@@ -187,6 +195,10 @@ public static class AddressKeeper
 					continue;
 				}
 				val = newObj.valueAsString();
+				if (!IsLinkAddress(val))
+				{
+					continue;
+				}
 				
 				PlayerPrefs.SetString(key, val);
 			}

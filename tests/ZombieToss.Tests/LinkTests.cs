@@ -29,7 +29,7 @@ public class LinkTests : GameTest
 				try { context = server.GetContext(); } catch (HttpListenerException) { return; }
 				requests++;
 				asked = WebUtility.UrlDecode(new StreamReader(context.Request.InputStream).ReadToEnd());
-				byte[] answer = Encoding.UTF8.GetBytes("{\"data\":{\"links\":[{\"key\":\"AK_Promo\",\"url\":\"http://promo.test/\"},{\"key\":\"AK_Unknown\",\"url\":\"http://other.test/\"}]}}");
+				byte[] answer = Encoding.UTF8.GetBytes("{\"data\":{\"links\":[{\"key\":\"AK_Promo\",\"url\":\"http://promo.test/\"},{\"key\":\"AK_Unknown\",\"url\":\"http://other.test/\"},{\"key\":\"AK_Twitter\",\"url\":\"file:///sdcard/twitter.html\"}]}}");
 				context.Response.OutputStream.Write(answer, 0, answer.Length);
 				context.Response.Close();
 			}
@@ -43,6 +43,8 @@ public class LinkTests : GameTest
 			Assert.Equal("http://promo.test/", AddressKeeper.PromoAddress);
 			Assert.Contains("retrieveGameLinks", asked);
 			Assert.False(PlayerPrefs.HasKey("AK_Unknown"));
+			// a link that is no web or store address is not kept
+			Assert.NotEqual("file:///sdcard/twitter.html", AddressKeeper.TwitterAddress);
 
 			// asked again the same day (as each return to the menu does), nothing is sent
 			AddressKeeper.RequestAddresses();
