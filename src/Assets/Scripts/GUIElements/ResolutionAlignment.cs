@@ -25,17 +25,17 @@ public class ResolutionAlignment : MonoBehaviour {
 	{
 	  Vector3 p = transform.position;
 	  
+	  if (!uiCamera)
+	  {
+	    uiCamera = Common.GUICamera();
+      
+      lowerLeftCorner = uiCamera.ScreenToWorldPoint(new Vector3(0f, 0f, defaultDepth));
+      upperRightCorner = uiCamera.ScreenToWorldPoint(
+              new Vector3(uiCamera.pixelWidth, uiCamera.pixelHeight, defaultDepth));
+	  }
+	  
 	  if (alignWidth)
 	  {
-	    if (!uiCamera)
-	    {
-	      uiCamera = Common.GUICamera();
-        
-        lowerLeftCorner = uiCamera.ScreenToWorldPoint(new Vector3(0f, 0f, defaultDepth));
-        upperRightCorner = uiCamera.ScreenToWorldPoint(
-                new Vector3(uiCamera.pixelWidth, uiCamera.pixelHeight, defaultDepth));
-	    }
-	    
 	    p.x = Mathf.Lerp(lowerLeftCorner.x, upperRightCorner.x, widthPercentage);
 	  }
 	  
