@@ -48,6 +48,7 @@ public class ParticleEffectFactoryInterface : MonoBehaviour
         {
             particleEffectContainers = new ParticleContainer[0];
         }
+        validParticleContailers = new MTools.MArray<ParticleContainer>();
 		
 	    if (particleEffectContainerObject == null)
         {
@@ -56,7 +57,6 @@ public class ParticleEffectFactoryInterface : MonoBehaviour
 
 
             int containerCount = particleEffectContainers.Length;
-            validParticleContailers = new MTools.MArray<ParticleContainer>();
 
             for (int pNArray = 0; pNArray < containerCount; pNArray++)
             {
@@ -97,6 +97,11 @@ public class ParticleEffectFactoryInterface : MonoBehaviour
 	
 	public bool PrepareParticleEffectID(ParticleEffectID id)
 	{
+        if (id.EffectID >= validParticleContailers.count() || (id.EffectID >= 0 && validParticleContailers[id.EffectID].particlePrefab.name != id.effectName))
+        {
+            id.EffectID = -1;
+        }
+
         if (id.EffectID < 0)
 		{
 			if (id.EffectID == -2)
