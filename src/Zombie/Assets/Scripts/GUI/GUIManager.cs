@@ -972,6 +972,12 @@ public partial class GUIManager : MonoBehaviour {
             if (hasDonePublishPermissionsFB) {
                 FBSendFriendAppRequests();
             }
+            else {
+                FacebookManager.reauthorizationSucceededEvent += FBReauthorizeOnInviteFriendsSuccess;
+                FacebookManager.reauthorizationFailedEvent += FBReauthorizeOnInviteFriendsFail;
+                isReauthorizingFB = true;
+                SocialNetworkFacebook.Instance.ReauthorizeWithPermissions(new string[]{"publish_stream"});
+            }
         }
     }
 

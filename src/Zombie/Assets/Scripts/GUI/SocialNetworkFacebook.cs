@@ -35,6 +35,11 @@ public class SocialNetworkFacebook {
         Debug.Log("Facebook: login not available (" + string.Join(",", permissions) + ")");
     }
 
+    public virtual void ReauthorizeWithPermissions(string[] permissions) {
+        if (IsDisabled || mAppID == null) return;
+        Debug.Log("Facebook: reauthorization not available (" + string.Join(",", permissions) + ")");
+    }
+
     public virtual void ShowDialog(string dialog, Dictionary<string, string> parameters) {
         if (IsDisabled) return;
         Debug.Log("Facebook: dialog " + dialog + " not available");
