@@ -114,6 +114,30 @@ public class LevelTests : GameTest
 	}
 
 	[Fact]
+	public void TheBackKeyTakesTheWonScreensStoreToTheMenuWhoseOwnStoreBackStaysThere()
+	{
+		PlayLevel1();
+		Assert.True(SwipeUntil(() => Gui.activeOverlay == GUIManager.OverlayStates.GameOverSuccess, 150));
+		HeadlessPlayer.Frames(60);
+		HeadlessPlayer.Tap(864, 80);
+		Assert.True(Until(() => Gui.menuLoaded && !StateMachine.MainInstance().isInGameState(), 300));
+		HeadlessPlayer.Frames(30);
+		// the back key leaves the won screen's store for the menu; the menu's own store then goes back to the menu, not to a level
+		HeadlessPlayer.Key(KeyCode.Escape);
+		Assert.True(Until(InMenu, 300));
+		// the menu says what the win unlocked; a tap closes it
+		HeadlessPlayer.Frames(300);
+		HeadlessPlayer.Tap(480, 600);
+		Assert.True(Until(() => !TutorialDisplay.Instance.isTutorialOpen, 300));
+		HeadlessPlayer.Tap(896, 48);
+		Assert.True(Until(() => Gui.menuState == GUIManager.MenuStates.Store, 60));
+		HeadlessPlayer.Frames(30);
+		HeadlessPlayer.Tap(64, 48);
+		HeadlessPlayer.Frames(60);
+		Assert.True(InMenu());
+	}
+
+	[Fact]
 	public void UncutZombiesCostHealthUntilTheLevelIsLostAndMenuGoesBackToTheChapters()
 	{
 		PlayLevel1();

@@ -1080,6 +1080,8 @@ public partial class GUIManager : MonoBehaviour {
             OpenMenu();
         } else {
             Game.Instance.Analytic_DidEnterStore(false);
+            gameToStoreChapter = -1;
+            gameToStoreLevel = -1;
             menuState = MenuStates.Store;
         }
     }
